@@ -1,0 +1,22 @@
+using UnityEngine;
+
+/// <summary>
+/// Turns this object to face the main camera every frame.
+/// </summary>
+public class canvas : MonoBehaviour
+{
+    // Start is called before the first frame update
+private Camera mainCamera;
+    void Start()
+    {
+       // Camera.main is read once, so a camera replaced later is not followed.
+       mainCamera = Camera.main; 
+    }
+
+    // Update is called once per frame
+    void Update()
+    {
+        // LookAt points the forward axis at the camera.
+        transform.LookAt(mainCamera.transform);
+    }
+}
