@@ -110,7 +110,7 @@ public class MenuSetting : MonoBehaviour
         shootKey = (KeyCode)System.Enum.Parse(typeof(KeyCode), PlayerPrefs.GetString("shootKey", "Mouse0"));
         reloadKey = (KeyCode)System.Enum.Parse(typeof(KeyCode), PlayerPrefs.GetString("reloadKey", "R"));
         throwKey = (KeyCode)System.Enum.Parse(typeof(KeyCode), PlayerPrefs.GetString("throwKey", "G"));
-        cancelThrowKey = (KeyCode)System.Enum.Parse(typeof(KeyCode), PlayerPrefs.GetString("cancelThrowKey", "X"));
+        cancelThrowKey = (KeyCode)System.Enum.Parse(typeof(KeyCode), PlayerPrefs.GetString("cancel_throwKey", "X"));
         abilityKey = (KeyCode)System.Enum.Parse(typeof(KeyCode), PlayerPrefs.GetString("abilityKey", "Q"));
         zoomKey = (KeyCode)System.Enum.Parse(typeof(KeyCode), PlayerPrefs.GetString("zoomKey", "Mouse1"));
 
@@ -283,7 +283,7 @@ public class MenuSetting : MonoBehaviour
     {
         if (isWaitingForKey)
         {
-            Event e = Event.current;
+            UnityEngine.Event e = UnityEngine.Event.current;
 
             // Check Keyboard Input
             if (e != null)

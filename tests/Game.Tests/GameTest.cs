@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using Photon.Pun;
+using Photon.Realtime;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Every test starts from a fresh engine, server, saved preferences and key bindings, and keeps the
+/// game's log so that a test can read it.
+/// </summary>
+public abstract class GameTest : IDisposable
+{
+    protected readonly List<string> Log = new List<string>();
+    protected readonly List<string> Errors = new List<string>();
+
+    protected GameTest()
+    {
+        Engine.LogToConsole = false;
+        Engine.Reset();
+        PhotonServer.Reset();
+        PlayerPrefs.DeleteAll();
+        UnityEngine.Random.InitState(1);
+        Application.InternetAvailable = true;
+        Application.logMessageReceived += OnLog;
+    }
+
+    private void OnLog(string condition, string stackTrace, LogType type)
+    {
+        Log.Add(condition);
+        if (type == LogType.Exception) Errors.Add(condition + "\n" + stackTrace);
+    }
+
+    public void Dispose()
+    {
+        Application.logMessageReceived -= OnLog;
+        Engine.Reset();
+        PhotonServer.Reset();
+    }
+
+    /// <summary>Connects and creates a room of one, as the lobby does, and waits until the client is in it.</summary>
+    protected static void JoinNewRoom(string name = "Room_1000")
+    {
+        PhotonNetwork.ConnectUsingSettings();
+        Assert.True(Engine.RunUntil(() => PhotonNetwork.IsConnectedAndReady, 5f));
+        PhotonNetwork.CreateRoom(name, new RoomOptions { MaxPlayers = 8 });
+        Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom, 5f));
+    }
+
+    protected void AssertNoExceptions() => Assert.True(Errors.Count == 0, string.Join("\n", Errors));
+}
