@@ -53,6 +53,7 @@ namespace Photon.Realtime
             internal int tick;
             internal int epoch;
             internal Action action;
+            internal bool answer;
         }
 
         private const int Unbound = -1;
@@ -76,7 +77,7 @@ namespace Photon.Realtime
         {
         }
 
-        /// <summary>Host: whether the server answers a connection attempt; while false, a connect stays in ConnectingToMasterServer.</summary>
+        /// <summary>Host: whether the server answers; while false, a connect stays in ConnectingToMasterServer and the answers to other operations wait.</summary>
         public static bool Reachable = true;
 
         /// <summary>Host: raised for every RPC the local client sends (whatever the target), e.g. to see what other players would receive.</summary>
@@ -420,6 +421,7 @@ namespace Photon.Realtime
             while (queue.Count > 0 && queue[0].tick < ticks)
             {
                 Pending next = queue[0];
+                if (next.answer && !Reachable) break;
                 queue.RemoveAt(0);
                 if (next.epoch != Unbound && next.epoch != epoch) continue;
                 try
@@ -462,15 +464,15 @@ namespace Photon.Realtime
             }
         }
 
-        private static void Enqueue(int boundEpoch, Action action)
+        private static void Enqueue(int boundEpoch, Action action, bool answer = false)
         {
             // Touching PhotonNetwork makes sure the client exists before its first answer.
             PhotonNetwork.EnsureCreated();
-            queue.Add(new Pending { tick = ticks, epoch = boundEpoch, action = action });
+            queue.Add(new Pending { tick = ticks, epoch = boundEpoch, action = action, answer = answer });
         }
 
         /// <summary>An answer to one of the client's operations: lost if the connection ends first.</summary>
-        private static void Answer(Action action) => Enqueue(epoch, action);
+        private static void Answer(Action action) => Enqueue(epoch, action, true);
 
         /// <summary>A change to a room: queued when the local client is in that room, otherwise applied at once.</summary>
         private static void ForRoom(Room room, Action action)

@@ -113,6 +113,9 @@ namespace Photon.Realtime
 
         internal Player[] SortedPlayers => players.Values.OrderBy(p => p.ActorNumber).ToArray();
 
+        /// <summary>The players in the room by actor number.</summary>
+        public IReadOnlyDictionary<int, Player> Players => players;
+
         public Player GetPlayer(int id) => players.TryGetValue(id, out Player p) ? p : null;
 
         /// <summary>

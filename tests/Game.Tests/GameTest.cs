@@ -49,5 +49,17 @@ public abstract class GameTest : IDisposable
         Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom, 5f));
     }
 
+    /// <summary>Starts the game as the host does: project settings, then the main menu's first frame.</summary>
+    protected static void Launch()
+    {
+        Host.Setup();
+        Host.Start();
+    }
+
+    /// <summary>Plays one host command and returns what it printed.</summary>
+    protected static string Do(string command) => Host.Execute(command);
+
+    protected static T Find<T>(string name) => Host.Find(name).GetComponent<T>();
+
     protected void AssertNoExceptions() => Assert.True(Errors.Count == 0, string.Join("\n", Errors));
 }
