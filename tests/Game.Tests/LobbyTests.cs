@@ -28,6 +28,7 @@ public class LobbyTests : GameTest
         Assert.Equal("TeamGame", PhotonNetwork.CurrentLobby.Name);
         Assert.Matches("^Room_[0-9]{4}$", PhotonNetwork.CurrentRoom.Name);
         Assert.Equal(PhotonNetwork.CurrentRoom.Name, Find<TMP_Text>("RoomName").text);
+        Engine.Step();
         Assert.Contains(Log, l => l.Contains("'Floor layout'"));
     }
 
