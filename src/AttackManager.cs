@@ -558,8 +558,8 @@ public class AttackManager : MonoBehaviour
                 return;
             }
 
-            // === BulletPool에서 총알 가져오기 ===
-            GameObject bulletObj = BulletPool.Instance.GetBullet(weaponData.bulletPrefab);
+            // === BotBulletPool에서 총알 가져오기 ===
+            GameObject bulletObj = BotBulletPool.Instance.GetBullet(weaponData.bulletPrefab);
 
             if (bulletObj == null) // Pool이 가득 찼거나 오류 발생 시
             {
@@ -602,10 +602,10 @@ public class AttackManager : MonoBehaviour
         }
 
         // 충돌 이펙트 시각 효과
-        if (HitEffectPool.Instance != null && weaponData != null && weaponData.hitEffectPrefab != null)
+        if (BotBulletPool.Instance != null && weaponData != null && weaponData.hitEffectPrefab != null)
         {
             // Get hit effect object from the pool
-            GameObject hitEffectObj = HitEffectPool.Instance.GetHitEffect(weaponData.hitEffectPrefab);
+            GameObject hitEffectObj = BotBulletPool.Instance.GetBullet(weaponData.hitEffectPrefab);
 
             if (hitEffectObj != null) // Check if pool returned an object
             {

@@ -145,14 +145,14 @@ public class BotBullet : MonoBehaviour
         }
 
         // Spawn visual effect
-        if (HitEffectPool.Instance == null) return;
+        if (BotBulletPool.Instance == null) return;
         
-        // No effect appears when no HitEffectPool exists, even though the sound has already
+        // No effect appears when no BotBulletPool exists, even though the sound has already
         // played.
         GameObject effectToSpawn = isPlayer ? fleshHitEffect : defaultHitEffect;
         if (effectToSpawn == null) return;
 
-        GameObject effect = HitEffectPool.Instance.GetHitEffect(effectToSpawn);
+        GameObject effect = BotBulletPool.Instance.GetBullet(effectToSpawn);
         if (effect != null)
         {
             effect.transform.position = position;

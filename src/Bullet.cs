@@ -122,9 +122,9 @@ public class Bullet : MonoBehaviour
     private void DeactivateBullet()
     {
         isDirectionSet = false;
-        if (BulletPool.Instance != null)
+        if (BotBulletPool.Instance != null)
         {
-            BulletPool.Instance.ReturnBullet(gameObject);
+            BotBulletPool.Instance.ReturnBullet(gameObject);
         }
         else
         {

@@ -255,8 +255,18 @@ public class HandleMovement : ControlleMovement
         animator.SetBool(AnimID_Jump, !isGrounded);
     }
 
+    /// <summary>
+    /// Key 1 picks index 0, key 2 index 1, and so on; the switch itself is left to
+    /// ChangeWeaponAction.
+    /// </summary>
     public override void ChengeWeapon(System.Collections.Generic.List<GameObject> WaponList, int CurrentWeapon)
     {
-
+        for (int i = 0; i < WaponList.Count; i++)
+        {
+            if (Input.GetKeyDown(KeyCode.Alpha1 + i))
+            {
+                ChangeWeaponAction?.Invoke(CurrentWeapon, i);
+            }
+        }
     }
 }

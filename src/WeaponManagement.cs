@@ -141,7 +141,7 @@ public class WeaponManagement : MonoBehaviour
                 currentWeaponIndex = 0;
                 weaponEntries[0].weaponPrefab.SetActive(true);
             }
-            else if (playerInfo.charachterName == PlayerScriptibleObject.CharachterName.Gale)
+            else if (playerInfo.charachterName == PlayerScriptibleObject.CharachterName.Ash)
             {
                 currentWeaponIndex = 0;
                 weaponEntries[0].weaponPrefab.SetActive(true);
