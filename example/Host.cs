@@ -22,10 +22,13 @@ public static class Host
     public static void Setup()
     {
         LayerMask.SetLayerNames(null, null, null, null, null, null, "Player", "PlayerController", "Hitbox", "Climbable", "FriendlyShield", "EnemyShield", "Ground");
+        UnityEngine.AI.NavMesh.WalkableLayers = LayerMask.GetMask("Ground");
         Mixer = new AudioMixer("MasterMixer");
         MasterGroup = new AudioMixerGroup(Mixer, "Master");
         Engine.RegisterScene("MainMenu", MenuScene.Build);
         Engine.RegisterScene("Lobby", LobbyScene.Build);
+        Engine.RegisterScene("Floor layout", MatchScene.Build);
+        Prefabs.Build();
     }
 
     /// <summary>The player starts the game: the first scene loads and runs its first frame.</summary>
@@ -71,12 +74,12 @@ public static class Host
         {
             case "click":
             {
-                GameObject go = Required(parts[1]);
+                GameObject go = Required(arg);
                 bool clicked = go.TryGetComponent(out Button button) ? button.Press()
                     : go.TryGetComponent(out Toggle toggle) ? toggle.Press()
-                    : throw new InvalidOperationException(parts[1] + " is not a button or toggle");
+                    : throw new InvalidOperationException(arg + " is not a button or toggle");
                 Engine.Step();
-                return clicked ? null : parts[1] + " did not respond (inactive or not interactable)";
+                return clicked ? null : arg + " did not respond (inactive or not interactable)";
             }
             case "type":
             {
@@ -117,12 +120,12 @@ public static class Host
                 Engine.Step();
                 return null;
             case "print":
-                return Describe(parts[1]);
+                return Describe(arg);
             case "where":
             {
-                Transform t = Required(parts[1]).transform;
+                Transform t = Required(arg).transform;
                 string size = t is RectTransform rt ? " size " + rt.sizeDelta : "";
-                return parts[1] + ": at " + t.position + " facing " + t.eulerAngles.y.ToString("0", CultureInfo.InvariantCulture) + size;
+                return arg + ": at " + t.position + " facing " + t.eulerAngles.y.ToString("0", CultureInfo.InvariantCulture) + size;
             }
             case "pref":
                 return parts[1] + " = " + (PlayerPrefs.HasKey(parts[1])
@@ -160,7 +163,7 @@ public static class Host
             go.TryGetComponent(out TMP_InputField field) ? "\"" + field.text + "\"" :
             go.TryGetComponent(out Slider slider) ? slider.value.ToString("0.###", CultureInfo.InvariantCulture) :
             go.TryGetComponent(out Toggle toggle) ? (toggle.isOn ? "on" : "off") :
-            go.TryGetComponent(out Image image) && image.sprite != null ? "sprite " + image.sprite.name :
+            go.TryGetComponent(out Image image) ? (image.sprite != null ? "sprite " + image.sprite.name + " " : "") + "fill " + image.fillAmount.ToString("0.##", CultureInfo.InvariantCulture) :
             go.TryGetComponent(out TMP_Text text) ? "\"" + text.text + "\"" :
             go.TryGetComponent(out Text plain) ? "\"" + plain.text + "\"" :
             go.TryGetComponent(out Button _) && go.GetComponentInChildren<TMP_Text>(true) is TMP_Text label ? "\"" + label.text + "\"" : null;

@@ -38,6 +38,9 @@ namespace UnityEngine.AI
 
     public static class NavMesh
     {
+        /// <summary>Host: the layers the NavMesh is baked on (the bake settings); their top surfaces are open ground.</summary>
+        public static int WalkableLayers = ~0;
+
         public const int AllAreas = -1;
 
         /// <summary>
@@ -104,7 +107,7 @@ namespace UnityEngine.AI
         internal static void CastDown(Vector3 from, float length, Transform exclude, List<RaycastHit> hits)
         {
             PhysicsWorld.CastAll(from, Vector3.down, 0f, length, ~0, QueryTriggerInteraction.Ignore,
-                c => IsLevel(c) && (exclude is null || !c.transform.IsChildOf(exclude)), hits);
+                c => IsLevel(c) && ((1 << c.gameObject.layer) & NavMesh.WalkableLayers) != 0 && (exclude is null || !c.transform.IsChildOf(exclude)), hits);
             hits.RemoveAll(h => h.normal.y < WalkableNormalY);
         }
 
@@ -230,11 +233,12 @@ namespace UnityEngine.AI
             {
                 Vector3 to = Flat(target - position);
                 float distance = to.magnitude;
-                if (distance <= ArriveDistance)
+                if (distance <= Mathf.Max(ArriveDistance, stoppingDistance))
                 {
+                    // Arrived: the path is done with, as the game's "deliberate hold" checks expect.
                     havePath = false;
                 }
-                else if (distance > stoppingDistance && !stopped)
+                else if (!stopped)
                 {
                     want = to / distance * speed;
                     travel = distance - stoppingDistance;

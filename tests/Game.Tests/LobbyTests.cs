@@ -29,7 +29,7 @@ public class LobbyTests : GameTest
         Assert.Matches("^Room_[0-9]{4}$", PhotonNetwork.CurrentRoom.Name);
         Assert.Equal(PhotonNetwork.CurrentRoom.Name, Find<TMP_Text>("RoomName").text);
         Engine.Step();
-        Assert.Contains(Log, l => l.Contains("'Floor layout'"));
+        Assert.Equal("Floor layout", SceneManager.GetActiveScene().name);
     }
 
     [Fact]
@@ -66,7 +66,8 @@ public class LobbyTests : GameTest
         Assert.True(Find<UnityEngine.UI.Button>("StartPrivateGame").interactable);
         Do("click StartPrivateGame");
         Assert.False(PhotonNetwork.CurrentRoom.IsOpen);
-        Assert.Contains(Log, l => l.Contains("'Floor layout'"));
+        Engine.Step();
+        Assert.Equal("Floor layout", SceneManager.GetActiveScene().name);
     }
 
     [Fact]
