@@ -61,5 +61,24 @@ public abstract class GameTest : IDisposable
 
     protected static T Find<T>(string name) => Host.Find(name).GetComponent<T>();
 
+    /// <summary>Plays from the menu through the lobby and the hero selection until the hero spawns; returns it.</summary>
+    protected static GameObject EnterMatch(int hero = 0)
+    {
+        Launch();
+        Do("type Username Alice");
+        Do("click Login");
+        Do("click StartGame");
+        Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Lobby", 2f));
+        Do("click StartGame");
+        Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Floor layout", 2f));
+        Engine.Step();
+        Do("click SelectCharacter" + hero);
+        Engine.Run(0.6f);
+        Do("click ReadyButton");
+        Assert.True(Engine.RunUntil(() => P_Movement.LocalPlayerInstance != null, 20f));
+        Engine.Step();
+        return P_Movement.LocalPlayerInstance;
+    }
+
     protected void AssertNoExceptions() => Assert.True(Errors.Count == 0, string.Join("\n", Errors));
 }
