@@ -161,12 +161,13 @@ public static class Host
         string state = go.activeInHierarchy ? "active" : "inactive";
         string value =
             go.TryGetComponent(out TMP_InputField field) ? "\"" + field.text + "\"" :
+            go.TryGetComponent(out Button _) && go.GetComponentInChildren<TMP_Text>(true) is TMP_Text label ? "\"" + label.text + "\"" :
             go.TryGetComponent(out Slider slider) ? slider.value.ToString("0.###", CultureInfo.InvariantCulture) :
             go.TryGetComponent(out Toggle toggle) ? (toggle.isOn ? "on" : "off") :
             go.TryGetComponent(out Image image) ? (image.sprite != null ? "sprite " + image.sprite.name + " " : "") + "fill " + image.fillAmount.ToString("0.##", CultureInfo.InvariantCulture) :
             go.TryGetComponent(out TMP_Text text) ? "\"" + text.text + "\"" :
             go.TryGetComponent(out Text plain) ? "\"" + plain.text + "\"" :
-            go.TryGetComponent(out Button _) && go.GetComponentInChildren<TMP_Text>(true) is TMP_Text label ? "\"" + label.text + "\"" : null;
+            go.TryGetComponent(out Animator animator) ? "Active " + animator.GetBool("Active").ToString().ToLowerInvariant() : null;
         if (go.TryGetComponent(out Selectable selectable) && !selectable.interactable) state += ", not interactable";
         return name + ": " + (value != null ? value + " " : "") + "(" + state + ")";
     }

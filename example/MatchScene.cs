@@ -20,6 +20,7 @@ public static class MatchScene
         Camera camera = cameraObject.AddComponent<Camera>();
         cameraObject.AddComponent<CinemachineBrain>();
         CinemachineVirtualCamera playerCam = Obj("PlayerCam").AddComponent<CinemachineVirtualCamera>();
+        playerCam.transform.SetPositionAndRotation(cameraObject.transform.position, Quaternion.Euler(10f, 0f, 0f));
         Cinemachine3rdPersonFollow follow = playerCam.AddCinemachineComponent<Cinemachine3rdPersonFollow>();
         follow.ShoulderOffset = new Vector3(0.6f, 0f, 0f);
         follow.VerticalArmLength = 0.2f;

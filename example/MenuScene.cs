@@ -23,6 +23,20 @@ public static class MenuScene
         audio.newAudioMixer = Host.Mixer;
         audio.masterGroup = Host.MasterGroup;
 
+        // The 3D backdrop behind the menu, with the beam that follows the mouse (Escape quits).
+        GameObject cameraObject = Obj("Main Camera");
+        cameraObject.tag = "MainCamera";
+        cameraObject.transform.position = new Vector3(0f, 1f, -10f);
+        cameraObject.AddComponent<Camera>();
+        GameObject backdrop = Obj("Backdrop");
+        backdrop.transform.position = new Vector3(0f, 1f, 10f);
+        backdrop.AddComponent<BoxCollider>().size = new Vector3(60f, 30f, 1f);
+        SciFiBeam beam = Obj("BeamEmitter").AddComponent<SciFiBeam>();
+        beam.transform.position = new Vector3(-4f, 0f, 0f);
+        beam.beamLineRendererPrefab = Prefabs.BeamLine;
+        beam.beamStartPrefab = Prefabs.BeamStart;
+        beam.beamEndPrefab = Prefabs.BeamEnd;
+
         Transform canvas = Canvas().transform;
         Image background = Img("Background", canvas, Art("MenuBackground", 1500, 1000));
         background.gameObject.AddComponent<AutoFitBackground>();

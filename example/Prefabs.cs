@@ -22,9 +22,9 @@ public static class Prefabs
     private static GameObject bullet;
     private static GameObject spark;
     private static GameObject blood;
-    private static GameObject beamLine;
-    private static GameObject beamStart;
-    private static GameObject beamEnd;
+    public static GameObject BeamLine;
+    public static GameObject BeamStart;
+    public static GameObject BeamEnd;
     private static Material material;
 
     public static readonly string[] AnimatorLayers = { "Base Layer", "Crouch", "WeaponSwitch", "Reload", "GunDown", "Throw", "Shoot" };
@@ -38,16 +38,16 @@ public static class Prefabs
         blood = Engine.BuildAsset(() => Effect("BloodEffect"));
         bullet = Engine.BuildAsset(PlayerBullet);
         BotBullet = Engine.BuildAsset(BotBulletPrefab);
-        beamLine = Engine.BuildAsset(() => Line("BeamLine"));
-        beamStart = Engine.BuildAsset(() => Obj("BeamStart"));
-        beamEnd = Engine.BuildAsset(() => Obj("BeamEnd"));
+        BeamLine = Engine.BuildAsset(() => Line("BeamLine"));
+        BeamStart = Engine.BuildAsset(() => Obj("BeamStart"));
+        BeamEnd = Engine.BuildAsset(() => Obj("BeamEnd"));
 
         WeaponScriptibleObject beamRifle = Gun("Beam Rifle", 8f, 10f, 0, 0, 0f, false);
         beamRifle.isProjectile = false;
         beamRifle.infiniteAmmo = true;
-        beamRifle.beamLineRendererPrefab = beamLine;
-        beamRifle.beamStartPrefab = beamStart;
-        beamRifle.beamEndPrefab = beamEnd;
+        beamRifle.beamLineRendererPrefab = BeamLine;
+        beamRifle.beamStartPrefab = BeamStart;
+        beamRifle.beamEndPrefab = BeamEnd;
         beamRifle.beamEndOffset = 0.5f;
         WeaponScriptibleObject pistol = Gun("Pistol", 18f, 4f, 12, 48, 1.5f, true);
         Heroes = new[]

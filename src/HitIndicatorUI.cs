@@ -104,7 +104,7 @@ public class HitIndicatorUI : MonoBehaviour
         Debug.Log($"Activating indicator: {pooledIndicator.name}");
 
         // Trigger hit animation
-        Animator indicatorAnimator = pooledIndicator.GetComponentInChildren<Animator>();
+        Animator indicatorAnimator = pooledIndicator.GetComponentInChildren<Animator>(true);
         if (indicatorAnimator != null)
         {
             Debug.Log("Setting Hit trigger on animator");

@@ -207,4 +207,24 @@ public class MenuTests : GameTest
         Host.Mixer.GetFloat("MasterVolume", out float unmuted);
         Assert.Equal(0f, unmuted);
     }
+
+    [Fact]
+    public void BeamFollowsTheHeldMouseAndEscapeQuits()
+    {
+        Launch();
+        Input.SetMousePosition(new Vector3(Screen.width / 2f, Screen.height / 2f, 0f));
+        Do("hold Mouse0");
+        Do("wait 0.2");
+        LineRenderer line = Host.Find("BeamLine(Clone)").GetComponent<LineRenderer>();
+        Vector3 start = Host.Find("BeamEmitter").transform.position;
+        Vector3 aimed = new Vector3(0f, 1f, 9.5f);
+        Vector3 end = aimed - (aimed - start).normalized;
+        Assert.True(Vector3.Distance(start, line.GetPosition(0)) < 0.01f);
+        Assert.True(Vector3.Distance(end, line.GetPosition(1)) < 0.01f);
+        Assert.True(Vector3.Distance(end, Host.Find("BeamEnd(Clone)").transform.position) < 0.01f);
+        Do("release Mouse0");
+        Assert.Null(Host.Find("BeamLine(Clone)"));
+        Do("key Escape");
+        Assert.True(Host.Quit);
+    }
 }
