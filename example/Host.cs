@@ -85,7 +85,7 @@ public static class Host
             {
                 GameObject go = Required(parts[1]);
                 string text = parts.Length > 2 ? arg.Substring(parts[1].Length).Trim() : "";
-                bool typed = go.TryGetComponent(out TMP_InputField tmp) ? tmp.Type(text) : go.GetComponent<InputField>().Type(text);
+                bool typed = go.GetComponent<TMP_InputField>().Type(text);
                 Engine.Step();
                 return typed ? null : parts[1] + " did not take the text";
             }

@@ -191,62 +191,8 @@ namespace UnityEngine.UI
         }
     }
 
+    /// <summary>GameManager only holds a reference to one; nothing reads or types into it.</summary>
     public class InputField : Selectable
     {
-        [Serializable]
-        public class OnChangeEvent : UnityEvent<string>
-        {
-        }
-
-        [Serializable]
-        public class SubmitEvent : UnityEvent<string>
-        {
-        }
-
-        private string textValue = "";
-        private OnChangeEvent changeEvent = new OnChangeEvent();
-        private SubmitEvent endEditEvent = new SubmitEvent();
-
-        /// <summary>Fires onValueChanged when it changes.</summary>
-        public string text
-        {
-            get => textValue;
-            set => SetText(value);
-        }
-
-        public OnChangeEvent onValueChanged
-        {
-            get => changeEvent;
-            set => changeEvent = value;
-        }
-
-        public SubmitEvent onEndEdit
-        {
-            get => endEditEvent;
-            set => endEditEvent = value;
-        }
-
-        /// <summary>
-        /// Host: a user selects the field's text and types the given text over it, one character at a
-        /// time (onValueChanged for each), then leaves the field (onEndEdit). Only on an active,
-        /// interactable field; returns whether it typed.
-        /// </summary>
-        public bool Type(string typed)
-        {
-            if (!AcceptsInput) return false;
-            typed = typed ?? "";
-            if (typed.Length == 0) text = "";
-            for (int i = 0; i < typed.Length; i++) text = typed.Substring(0, i + 1);
-            onEndEdit.Invoke(text);
-            return true;
-        }
-
-        private void SetText(string input)
-        {
-            input = input ?? "";
-            if (textValue == input) return;
-            textValue = input;
-            onValueChanged.Invoke(textValue);
-        }
     }
 }

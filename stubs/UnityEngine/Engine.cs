@@ -18,7 +18,6 @@ namespace UnityEngine
         {
             internal string methodName;
             internal float time;
-            internal float repeatRate;
         }
 
         private sealed class Messages
@@ -66,8 +65,6 @@ namespace UnityEngine
         /// <summary>Host: registers the builder that creates a scene's objects, as the Unity scene holds them.</summary>
         public static void RegisterScene(string name, Action build) => scenes[name] = build;
 
-        public static bool HasScene(string name) => scenes.ContainsKey(name);
-
         /// <summary>Host: builds a prefab asset: its objects get no lifecycle and are not in any scene.</summary>
         public static GameObject BuildAsset(Func<GameObject> build)
         {
@@ -98,7 +95,7 @@ namespace UnityEngine
             pendingScene = null;
             loadingDepth = 0;
             QuitRequested = false;
-            SceneManager.activeScene = new Scene("", -1);
+            SceneManager.activeScene = new Scene("");
             Time.Reset();
             Input.Reset();
         }
@@ -146,11 +143,10 @@ namespace UnityEngine
             }
 
             SendToAll(m => m.Update, "Update");
-            ResumeCoroutines(false);
+            ResumeCoroutines();
             RunInvokes();
             SendToAll(m => m.LateUpdate, "LateUpdate");
             SendGui();
-            ResumeCoroutines(true);
             RunDestroys();
             Input.EndFrame();
             inFrame = false;
@@ -487,9 +483,6 @@ namespace UnityEngine
                         if (other.finished) continue;
                         co.waitingOn = other;
                         return;
-                    case WaitForEndOfFrame _:
-                        co.waitingOn = y;
-                        return;
                     case IEnumerator nested:
                         co.stack.Push(nested);
                         continue;
@@ -499,7 +492,7 @@ namespace UnityEngine
             }
         }
 
-        private static void ResumeCoroutines(bool endOfFrame)
+        private static void ResumeCoroutines()
         {
             foreach (Coroutine co in coroutines.ToArray())
             {
@@ -508,26 +501,23 @@ namespace UnityEngine
                 bool ready;
                 switch (co.waitingOn)
                 {
-                    case WaitForEndOfFrame _:
-                        ready = endOfFrame;
-                        break;
                     case WaitForSeconds _:
-                        ready = !endOfFrame && Time.time >= co.resumeTime - 1E-05f;
+                        ready = Time.time >= co.resumeTime - 1E-05f;
                         break;
                     case Coroutine other:
-                        ready = !endOfFrame && other.finished;
+                        ready = other.finished;
                         break;
                     default:
-                        ready = !endOfFrame && co.lastStepFrame != Time.frameCount;
+                        ready = co.lastStepFrame != Time.frameCount;
                         break;
                 }
                 if (ready) Advance(co);
             }
         }
 
-        internal static void AddInvoke(MonoBehaviour owner, string methodName, float delay, float repeatRate)
+        internal static void AddInvoke(MonoBehaviour owner, string methodName, float delay)
         {
-            owner.invocations.Add(new Invocation { methodName = methodName, time = Time.time + delay, repeatRate = repeatRate });
+            owner.invocations.Add(new Invocation { methodName = methodName, time = Time.time + delay });
         }
 
         private static void RunInvokes()
@@ -540,8 +530,7 @@ namespace UnityEngine
                     foreach (Invocation inv in mb.invocations.ToArray())
                     {
                         if (Time.time < inv.time - 1E-05f || !mb.invocations.Contains(inv)) continue;
-                        if (inv.repeatRate > 0f) inv.time += inv.repeatRate;
-                        else mb.invocations.Remove(inv);
+                        mb.invocations.Remove(inv);
                         MethodInfo m = FindMethod(mb.GetType(), inv.methodName, 0);
                         if (m == null) Debug.LogError($"Trying to Invoke method: {mb.GetType().Name}.{inv.methodName} couldn't be called.");
                         else Call(mb, m);
@@ -643,8 +632,7 @@ namespace UnityEngine
             {
                 if (go.transform.parent is null && !go.keepOnLoad) DestroyNow(go);
             }
-            SceneManager.activeScene = new Scene(name, SceneManager.IndexOf(name));
-            Time.SceneLoaded();
+            SceneManager.activeScene = new Scene(name);
             loadingDepth++;
             try
             {
@@ -670,10 +658,7 @@ namespace UnityEngine
                     AwakeAndEnable(c);
                 }
             }
-            SceneManager.RaiseLoaded(SceneManager.activeScene);
         }
-
-        internal static IEnumerable<string> SceneNames => scenes.Keys;
 
         // ---------------- Instantiate ----------------
 
@@ -770,7 +755,7 @@ namespace UnityEngine
             if (f.IsStatic || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) return false;
             if (f.DeclaringType.Assembly == stubAssembly) return true;
             if (f.IsInitOnly) return false;
-            if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null && f.GetCustomAttribute<SerializeReference>() == null) return false;
+            if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) return false;
             return IsSerializable(f.FieldType);
         }
 

@@ -146,9 +146,6 @@ namespace UnityEngine
         private static Vector2 mouseDeltaOnce;
 
         public static Vector3 mousePosition => mouse;
-        public static Vector2 mouseScrollDelta { get; private set; }
-        public static bool anyKey => held.Count > 0;
-        public static bool anyKeyDown => down.Count > 0;
 
         /// <summary>Host: presses (true) or releases (false) a key or mouse button from the next frame on.</summary>
         public static void SetKey(KeyCode key, bool pressed)
@@ -159,9 +156,6 @@ namespace UnityEngine
 
         /// <summary>Host: presses a key for exactly one frame.</summary>
         public static void Tap(KeyCode key) => tapped.Add(key);
-
-        /// <summary>Host: holds an axis ("Mouse X", "Mouse Y", ...) at a value until it is set again.</summary>
-        public static void SetAxis(string axisName, float value) => axes[axisName] = value;
 
         /// <summary>Host: moves the mouse; the move is also the next frame's "Mouse X" and "Mouse Y" delta.</summary>
         public static void MoveMouse(float dx, float dy)
@@ -223,33 +217,9 @@ namespace UnityEngine
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
         public static bool GetKeyUp(KeyCode key) => up.Contains(key);
-        public static bool GetKey(string name) => GetKey(Parse(name));
-        public static bool GetKeyDown(string name) => GetKeyDown(Parse(name));
-        public static bool GetKeyUp(string name) => GetKeyUp(Parse(name));
         public static bool GetMouseButton(int button) => GetKey(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonDown(int button) => GetKeyDown(KeyCode.Mouse0 + button);
         public static bool GetMouseButtonUp(int button) => GetKeyUp(KeyCode.Mouse0 + button);
-
-        public static bool GetButton(string buttonName) => GetKey(ButtonKey(buttonName));
-        public static bool GetButtonDown(string buttonName) => GetKeyDown(ButtonKey(buttonName));
-        public static bool GetButtonUp(string buttonName) => GetKeyUp(ButtonKey(buttonName));
-
-        private static KeyCode ButtonKey(string buttonName)
-        {
-            switch (buttonName)
-            {
-                case "Fire1": return KeyCode.Mouse0;
-                case "Fire2": return KeyCode.Mouse1;
-                case "Jump": return KeyCode.Space;
-                default: return KeyCode.None;
-            }
-        }
-
-        private static KeyCode Parse(string name)
-        {
-            string compact = name.Replace(" ", "");
-            return Enum.TryParse(compact, true, out KeyCode k) ? k : KeyCode.None;
-        }
 
         public static float GetAxis(string axisName) => GetAxisRaw(axisName);
 
@@ -289,12 +259,9 @@ namespace UnityEngine
         public EventType type;
         public KeyCode keyCode;
         public int button;
-        public char character;
         public Vector2 mousePosition;
 
         public bool isKey => type == EventType.KeyDown || type == EventType.KeyUp;
         public bool isMouse => type == EventType.MouseDown || type == EventType.MouseUp || type == EventType.MouseMove || type == EventType.MouseDrag;
-
-        public void Use() => type = EventType.Used;
     }
 }

@@ -20,8 +20,6 @@ namespace UnityEngine
         private Quaternion localRot = Quaternion.identity;
         private Vector3 localScl = Vector3.one;
 
-        public bool hasChanged { get; set; }
-
         internal void TakeOver(Transform old)
         {
             localPos = old.localPos;
@@ -57,7 +55,6 @@ namespace UnityEngine
             }
         }
 
-        public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
 
@@ -88,19 +85,19 @@ namespace UnityEngine
         public Vector3 localPosition
         {
             get => localPos;
-            set { localPos = value; hasChanged = true; }
+            set => localPos = value;
         }
 
         public Quaternion localRotation
         {
             get => localRot;
-            set { localRot = Quaternion.Normalize(value); hasChanged = true; }
+            set => localRot = Quaternion.Normalize(value);
         }
 
         public Vector3 localScale
         {
             get => localScl;
-            set { localScl = value; hasChanged = true; }
+            set => localScl = value;
         }
 
         public Vector3 localEulerAngles
@@ -159,8 +156,6 @@ namespace UnityEngine
             return parentTransform is null ? p : parentTransform.TransformPoint(p);
         }
 
-        public Vector3 TransformPoint(float x, float y, float z) => TransformPoint(new Vector3(x, y, z));
-
         public Vector3 InverseTransformPoint(Vector3 point)
         {
             Vector3 p = parentTransform is null ? point : parentTransform.InverseTransformPoint(point);
@@ -169,9 +164,7 @@ namespace UnityEngine
         }
 
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
-        public Vector3 TransformDirection(float x, float y, float z) => TransformDirection(new Vector3(x, y, z));
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-        public Vector3 TransformVector(Vector3 vector) => rotation * Vector3.Scale(lossyScale, vector);
 
         public void Translate(Vector3 translation) => Translate(translation, Space.Self);
 
@@ -179,8 +172,6 @@ namespace UnityEngine
         {
             position += relativeTo == Space.World ? translation : TransformDirection(translation);
         }
-
-        public void Translate(float x, float y, float z) => Translate(new Vector3(x, y, z), Space.Self);
 
         public void Rotate(Vector3 eulers) => Rotate(eulers, Space.Self);
 
@@ -200,13 +191,6 @@ namespace UnityEngine
         {
             if (relativeTo == Space.Self) localRotation = localRot * Quaternion.AngleAxis(angle, axis);
             else rotation = Quaternion.AngleAxis(angle, axis) * rotation;
-        }
-
-        public void RotateAround(Vector3 point, Vector3 axis, float angle)
-        {
-            Quaternion q = Quaternion.AngleAxis(angle, axis);
-            position = point + q * (position - point);
-            rotation = q * rotation;
         }
 
         public void LookAt(Transform target) => LookAt(target.position, Vector3.up);
@@ -243,23 +227,6 @@ namespace UnityEngine
             }
             return false;
         }
-
-        public int GetSiblingIndex() => parentTransform is null ? 0 : parentTransform.children.IndexOf(this);
-
-        public void SetSiblingIndex(int index)
-        {
-            if (parentTransform is null) return;
-            parentTransform.children.Remove(this);
-            parentTransform.children.Insert(Mathf.Clamp(index, 0, parentTransform.children.Count), this);
-        }
-
-        public void SetAsLastSibling() => SetSiblingIndex(int.MaxValue);
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in children.ToArray()) c.SetParent(null, true);
-        }
     }
 
     public sealed class RectTransform : Transform
@@ -269,8 +236,6 @@ namespace UnityEngine
         public Vector2 pivot = new Vector2(0.5f, 0.5f);
         public Vector2 sizeDelta = new Vector2(100f, 100f);
         public Vector2 anchoredPosition;
-        public Vector2 offsetMin;
-        public Vector2 offsetMax;
 
         /// <summary>The size the parent gives it through the anchors, plus sizeDelta.</summary>
         public Rect rect
@@ -283,18 +248,6 @@ namespace UnityEngine
                     parentSize.y * (anchorMax.y - anchorMin.y) + sizeDelta.y);
                 return new Rect(-pivot.x * size.x, -pivot.y * size.y, size.x, size.y);
             }
-        }
-
-        public void SetSizeWithCurrentAnchors(Axis axis, float size)
-        {
-            if (axis == Axis.Horizontal) sizeDelta = new Vector2(size, sizeDelta.y);
-            else sizeDelta = new Vector2(sizeDelta.x, size);
-        }
-
-        public enum Axis
-        {
-            Horizontal,
-            Vertical
         }
     }
 }
