@@ -233,9 +233,10 @@ namespace UnityEngine.AI
             {
                 Vector3 to = Flat(target - position);
                 float distance = to.magnitude;
-                if (distance <= Mathf.Max(ArriveDistance, stoppingDistance))
+                if (distance <= stoppingDistance + ArriveDistance)
                 {
                     // Arrived: the path is done with, as the game's "deliberate hold" checks expect.
+                    // The tolerance counts an agent that stopped at the stopping distance as arrived.
                     havePath = false;
                 }
                 else if (!stopped)
