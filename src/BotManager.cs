@@ -236,6 +236,12 @@ public class BotManager : MonoBehaviourPunCallbacks
 
         // Spawn Bot
         tracker.activeInstance = Instantiate(tracker.originalPrefab, selectedSpawn.position, selectedSpawn.rotation);
+
+        // Play the effect that belongs to the chosen spawn point
+        if (spawnEffects[randomIndex] != null)
+        {
+            StartCoroutine(HandleSpawnEffect(spawnEffects[randomIndex]));
+        }
         
         // Rename it uniquely (e.g. "Raptor 1", "Raptor 2")
         BotHealth health = tracker.activeInstance.GetComponent<BotHealth>();
