@@ -176,7 +176,10 @@ public class AI_Behavior : MonoBehaviour
 
     void InitializeCoverCache()
     {
-        if (hasCachedCover) return;
+        // The static cache outlives the scene; once all its covers are destroyed (a new match) it
+        // is filled again from the scene now loaded.
+        if (hasCachedCover && cachedCoverPoints.Exists(cover => cover != null)) return;
+        cachedCoverPoints.Clear();
         GameObject[] coverObjects = GameObject.FindGameObjectsWithTag(coverTag);
         for (int i = 0; i < coverObjects.Length; i++)
         {
@@ -558,6 +561,9 @@ public class AI_Behavior : MonoBehaviour
             currentCover = FindBestCover();
             isPeeking = false;
             coverCycleTimer = 0f;
+            // Head for the new cover at once; the arrival check below would otherwise read the
+            // path left over from combat movement and count the bot as already at cover.
+            if (currentCover != null) agent.SetDestination(currentCover.position);
         }
 
         if (currentCover != null)
