@@ -172,25 +172,10 @@ public class ElectricField : MonoBehaviourPunCallbacks
         if (delayTime > 0)
             yield return new WaitForSeconds(delayTime);
 
-        // 1. Local UI
-        if (HitMarkerUI.Instance != null) HitMarkerUI.Instance.ShowKillMarker();
-
-        // 2. Stats
-        if (PlayersInfoManager.Instance != null)
-        {
-            PlayersInfoManager.Instance.AddKill();
-            PlayersInfoManager.Instance.AddBotDeath(deadBotName);
-        }
-
-        // 3. Map Counter (Individual RPC)
-        if (DeathmatchController.Instance != null)
-            DeathmatchController.Instance.RegisterLocalKill();
-
-        // 4. Kill Feed
+        // Kill Feed and credit: the broadcast's killer branch shows the kill marker and counts the
+        // kill, the bot death and the map counter on this (the killer's) client, once.
         if (localPV != null)
         {
-            // The kill feed goes to all clients, while the marker, stats and map counter above
-            // stay local.
             localPV.RPC("RPC_BroadcastPlayerKilledBot", RpcTarget.All,
                 PhotonNetwork.LocalPlayer.ActorNumber,
                 localPV.ViewID,

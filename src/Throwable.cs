@@ -198,8 +198,9 @@ public class Throwable : MonoBehaviour
 
                     if (wasAlive && botHealth.CurrentHealth <= 0f && throwerManagerView != null)
                     {
-                        // Confirm kill, then broadcast it with a slight delay for comboing sound.
-                        throwerManagerView.RPC("Client_ConfirmKill", pv.Owner);
+                        // The broadcast alone credits the kill (marker and stats on the thrower's
+                        // client) and shows it in every kill feed, with a slight delay for comboing
+                        // sound.
                         string botName = !string.IsNullOrEmpty(botHealth.uniqueBotName) ? botHealth.uniqueBotName : "Bot";
                         // Each further bot waits 0.15 s more, e.g. the third bot killed broadcasts
                         // after 0.3 s, spacing out kill sounds.
