@@ -148,8 +148,8 @@ public class HandleMovement : ControlleMovement
         Animator animator, Photon.Pun.PhotonView photonView)
     {
         _crouchSpeed = crouchSpeed;
-        // 1. Input Toggle
-        if (Input.GetKeyDown(MenuSetting.crouchKey))
+        // 1. Input Toggle (the owner's own key only)
+        if (photonView.IsMine && Input.GetKeyDown(MenuSetting.crouchKey))
         {
             isCrouching = !isCrouching;
         }
