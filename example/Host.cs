@@ -1,6 +1,7 @@
 // The host's part of the engine: project settings (the layer table, the audio mixer), the scene
 // builders and prefabs, and the player's commands (see README).
 using System;
+using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using ExitGames.Client.Photon;
@@ -18,6 +19,9 @@ public static class Host
     public static AudioMixerGroup MasterGroup { get; private set; }
     public static bool Quit => Engine.QuitRequested;
 
+    /// <summary>The clips the game started since the last "sounds" command, oldest first.</summary>
+    private static readonly List<string> sounds = new List<string>();
+
     /// <summary>What the Unity project holds: the layer table, the mixer, the scenes in the build and the prefabs.</summary>
     public static void Setup()
     {
@@ -29,7 +33,12 @@ public static class Host
         Engine.RegisterScene("Lobby", LobbyScene.Build);
         Engine.RegisterScene("Floor layout", MatchScene.Build);
         Prefabs.Build();
+        AudioSource.Played -= OnPlayed;
+        AudioSource.Played += OnPlayed;
+        sounds.Clear();
     }
+
+    private static void OnPlayed(AudioSource source, AudioClip clip) => sounds.Add(clip.name);
 
     /// <summary>The player starts the game: the first scene loads and runs its first frame.</summary>
     public static void Start()
@@ -121,6 +130,8 @@ public static class Host
                 return null;
             case "print":
                 return Describe(arg);
+            case "look":
+                return Look(arg);
             case "where":
             {
                 Transform t = Required(arg).transform;
@@ -131,6 +142,16 @@ public static class Host
                 return parts[1] + " = " + (PlayerPrefs.HasKey(parts[1])
                     ? PlayerPrefs.GetString(parts[1], PlayerPrefs.GetInt(parts[1], 0).ToString(CultureInfo.InvariantCulture))
                     : "(none)");
+            case "room":
+                return arg + " = " + (PhotonNetwork.CurrentRoom != null && PhotonNetwork.CurrentRoom.CustomProperties.TryGetValue(arg, out object roomValue)
+                    ? Convert.ToString(roomValue, CultureInfo.InvariantCulture)
+                    : "(none)");
+            case "sounds":
+            {
+                string heard = sounds.Count > 0 ? string.Join(", ", sounds) : "(none)";
+                sounds.Clear();
+                return "sounds: " + heard;
+            }
             case "mixer":
                 return Mixer.GetFloat(parts[1], out float db) ? parts[1] + " = " + db.ToString("0.##", CultureInfo.InvariantCulture) + " dB" : parts[1] + " = (unset)";
             case "offline":
@@ -171,6 +192,29 @@ public static class Host
         return name + ": " + (value != null ? value + " " : "") + "(" + state + ")";
     }
 
+    /// <summary>How an object is drawn: the colour of its image or text, and its outline when it has one.</summary>
+    private static string Look(string name)
+    {
+        GameObject go = Required(name);
+        string look = name + ":";
+        if (go.TryGetComponent(out Graphic graphic)) look += " colour " + ColourName(graphic.color);
+        if (go.TryGetComponent(out Outline outline))
+        {
+            look += outline.enabled ? " outline " + ColourName(outline.OutlineColor) + " (" + outline.OutlineMode + ")" : " no outline";
+        }
+        return look + (go.activeInHierarchy ? " (active)" : " (inactive)");
+    }
+
+    private static string ColourName(Color c)
+    {
+        (string, Color)[] named = { ("red", Color.red), ("green", Color.green), ("blue", Color.blue), ("grey", Color.grey), ("white", Color.white), ("black", Color.black), ("yellow", Color.yellow), ("cyan", Color.cyan) };
+        foreach ((string label, Color colour) in named)
+        {
+            if (c == colour) return label;
+        }
+        return c.ToString();
+    }
+
     /// <summary>Other players, played by the host on the simulated server.</summary>
     private static string Peer(string[] parts)
     {
@@ -185,6 +229,12 @@ public static class Host
             case "set":
                 PhotonServer.SetPlayerProperties(PeerNamed(parts[2]), new Hashtable { { parts[3], Value(parts[4]) } });
                 break;
+            case "spawn":
+            {
+                float heading = parts.Length > 6 ? Number(parts[6]) : 0f;
+                PhotonServer.Instantiate(PeerNamed(parts[2]), parts[3], new Vector3(Number(parts[4]), 0f, Number(parts[5])), Quaternion.Euler(0f, heading, 0f));
+                break;
+            }
             case "room":
                 bool isPrivate = parts.Length > 4 && parts[4] == "private";
                 RoomOptions options = new RoomOptions { MaxPlayers = 8, IsVisible = !isPrivate };
