@@ -65,8 +65,6 @@ namespace Photon.Pun
 
         public bool IsWriting { get; }
 
-        public bool IsReading => !IsWriting;
-
         public int Count => data.Count;
 
         public void SendNext(object obj)

@@ -23,16 +23,11 @@ namespace UnityEngine.AI
 
     public sealed class NavMeshPath
     {
-        private Vector3[] pathCorners = Array.Empty<Vector3>();
-
-        public Vector3[] corners => (Vector3[])pathCorners.Clone();
-
         public NavMeshPathStatus status { get; internal set; } = NavMeshPathStatus.PathInvalid;
 
-        internal void Set(NavMeshPathStatus newStatus, params Vector3[] newCorners)
+        internal void Set(NavMeshPathStatus newStatus)
         {
             status = newStatus;
-            pathCorners = newCorners;
         }
     }
 
@@ -80,7 +75,7 @@ namespace UnityEngine.AI
                 return false;
             }
             Vector3 start = Ground.Below(sourcePosition, Ground.SearchAbove, Ground.SearchBelow, null, out Vector3 g) ? g : sourcePosition;
-            path.Set(NavMeshPathStatus.PathComplete, start, end);
+            path.Set(NavMeshPathStatus.PathComplete);
             return true;
         }
     }
@@ -141,7 +136,6 @@ namespace UnityEngine.AI
 
         public float speed = 3.5f;
         public float angularSpeed = 120f;
-        public float acceleration = 8f;
         public float stoppingDistance;
         public float radius = 0.5f;
         public float height = 2f;

@@ -122,6 +122,7 @@ namespace UnityEngine
         }
 
         private const float Friction = 0.6f;
+        private const float AngularDrag = 0.05f;
         private const float GroundNormalY = 0.7f;
 
         private static readonly List<Collider> colliders = new List<Collider>();
@@ -333,25 +334,15 @@ namespace UnityEngine
             foreach (Rigidbody rb in bodies.ToArray())
             {
                 if (rb.destroyed || rb.gameObject is null || !rb.gameObject.activeInHierarchy) continue;
-                if (rb.isKinematic)
-                {
-                    rb.pendingForce = rb.pendingAcceleration = rb.pendingVelocityChange = Vector3.zero;
-                    continue;
-                }
+                if (rb.isKinematic) continue;
                 MoveBody(rb, owned.TryGetValue(rb, out List<Collider> own) ? own : null, dt);
             }
         }
 
         private static void MoveBody(Rigidbody rb, List<Collider> own, float dt)
         {
-            Vector3 v = rb.velocity + rb.pendingVelocityChange + (rb.pendingAcceleration + (rb.mass > 0f ? rb.pendingForce / rb.mass : rb.pendingForce)) * dt;
-            rb.pendingForce = rb.pendingAcceleration = rb.pendingVelocityChange = Vector3.zero;
-            if (rb.useGravity) v += Physics.gravity * dt;
-            v *= Mathf.Clamp01(1f - rb.drag * dt);
-            Vector3 w = rb.angularVelocity * Mathf.Clamp01(1f - rb.angularDrag * dt);
-            RigidbodyConstraints k = rb.constraints;
-            v = Freeze(v, k, RigidbodyConstraints.FreezePositionX, RigidbodyConstraints.FreezePositionY, RigidbodyConstraints.FreezePositionZ);
-            w = Freeze(w, k, RigidbodyConstraints.FreezeRotationX, RigidbodyConstraints.FreezeRotationY, RigidbodyConstraints.FreezeRotationZ);
+            Vector3 v = rb.velocity + Physics.gravity * dt;
+            Vector3 w = rb.angularVelocity * Mathf.Clamp01(1f - AngularDrag * dt);
 
             Transform t = rb.transform;
             Vector3 motion = v * dt;
@@ -362,7 +353,6 @@ namespace UnityEngine
                 Shape[] movers = own.Select(c => c.WorldShape().AsRounded()).ToArray();
                 moved = MoveShapes(movers, motion, c => !c.isTrigger && !ReferenceEquals(c.attachedRigidbody, rb) && !c.transform.IsChildOf(t), contacts);
             }
-            moved = Freeze(moved, k, RigidbodyConstraints.FreezePositionX, RigidbodyConstraints.FreezePositionY, RigidbodyConstraints.FreezePositionZ);
             t.position += moved;
 
             bool grounded = false;
@@ -385,14 +375,6 @@ namespace UnityEngine
             if (angle > 1E-05f) t.rotation = Quaternion.AngleAxis(angle, w) * t.rotation;
             rb.velocity = v;
             rb.angularVelocity = w;
-        }
-
-        private static Vector3 Freeze(Vector3 v, RigidbodyConstraints k, RigidbodyConstraints x, RigidbodyConstraints y, RigidbodyConstraints z)
-        {
-            if ((k & x) != 0) v.x = 0f;
-            if ((k & y) != 0) v.y = 0f;
-            if ((k & z) != 0) v.z = 0f;
-            return v;
         }
 
         // ---------------- triggers ----------------

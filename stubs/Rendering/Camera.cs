@@ -42,26 +42,6 @@ namespace UnityEngine
         /// <summary>The world point at the screen point (pixels), position.z units along the view axis.</summary>
         public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorld(ScreenToViewport(position));
 
-        /// <summary>Viewport coordinates (0..1) of the world point; z is its distance along the view axis.</summary>
-        public Vector3 WorldToViewportPoint(Vector3 position)
-        {
-            Transform t = transform;
-            Vector3 local = Quaternion.Inverse(t.rotation) * (position - t.position);
-            float z = local.z;
-            if (Mathf.Abs(z) < 1E-07f) return new Vector3(0.5f, 0.5f, z);
-            float tanHalf = Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
-            float x = local.x / (z * tanHalf * aspect);
-            float y = local.y / (z * tanHalf);
-            return new Vector3((x + 1f) * 0.5f, (y + 1f) * 0.5f, z);
-        }
-
-        /// <summary>Screen coordinates in pixels of the world point; z is its distance along the view axis.</summary>
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 v = WorldToViewportPoint(position);
-            return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
-        }
-
         // Camera-space direction through a viewport point, scaled so that its z is 1.
         private Vector3 ViewDirection(float viewportX, float viewportY)
         {

@@ -144,7 +144,6 @@ namespace Cinemachine
         public float m_AmplitudeGain = 1f;
 
         /// <summary>Kept only: the camera does not shake.</summary>
-        public float m_FrequencyGain = 1f;
     }
 
     public sealed class CinemachineBrain : MonoBehaviour

@@ -88,13 +88,6 @@ namespace UnityEngine
             set => shaderRef = value;
         }
 
-        /// <summary>The "_Color" property.</summary>
-        public Color color
-        {
-            get => GetColor("_Color");
-            set => SetColor("_Color", value);
-        }
-
         /// <summary>Tiling of "_MainTex" (1, 1 until set).</summary>
         public Vector2 mainTextureScale
         {
@@ -118,32 +111,15 @@ namespace UnityEngine
 
         /// <summary>Integers are kept as floats, as the engine does.</summary>
         public void SetInt(string name, int value) => SetFloat(name, value);
-        public void SetInt(int nameID, int value) => SetFloat(nameID, value);
-        public int GetInt(string name) => (int)GetFloat(name);
-        public int GetInt(int nameID) => (int)GetFloat(nameID);
 
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => colors[nameID] = value;
-
-        /// <summary>White when never set.</summary>
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => colors.TryGetValue(nameID, out Color c) ? c : Color.white;
+        public void SetColor(string name, Color value) => colors[Shader.PropertyToID(name)] = value;
     }
 
     public sealed class MaterialPropertyBlock
     {
         private Dictionary<int, float> floats = new Dictionary<int, float>();
 
-        public bool isEmpty => floats.Count == 0;
-
-        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => floats[nameID] = value;
-
-        /// <summary>0 when not in the block.</summary>
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => floats.TryGetValue(nameID, out float v) ? v : 0f;
-
-        public void Clear() => floats.Clear();
 
         internal MaterialPropertyBlock Copy()
         {

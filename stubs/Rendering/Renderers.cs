@@ -99,7 +99,6 @@ namespace UnityEngine
             dest.CopyFrom(block);
         }
 
-        public bool HasPropertyBlock() => block != null && !block.isEmpty;
 
         private void SyncOwned()
         {

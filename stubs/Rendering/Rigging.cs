@@ -19,15 +19,9 @@ namespace UnityEngine.Animations.Rigging
 
     public class RigBuilder : MonoBehaviour
     {
-        [NonSerialized] private int buildCount;
-
-        /// <summary>Host: how many times Build has been called on this builder.</summary>
-        public int BuildCount => buildCount;
-
-        /// <summary>Only counts the call: there is no graph to build.</summary>
+        /// <summary>There is no graph to build.</summary>
         public bool Build()
         {
-            buildCount++;
             return true;
         }
     }

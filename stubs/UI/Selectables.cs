@@ -79,7 +79,6 @@ namespace UnityEngine.UI
 
         private float minimum;
         private float maximum = 1f;
-        private bool whole;
         private float current;
         private SliderEvent changeEvent = new SliderEvent();
 
@@ -105,22 +104,10 @@ namespace UnityEngine.UI
             }
         }
 
-        /// <summary>Rounds the value to whole numbers.</summary>
-        public bool wholeNumbers
-        {
-            get => whole;
-            set
-            {
-                if (whole == value) return;
-                whole = value;
-                Set(current, true);
-            }
-        }
-
         /// <summary>Clamped to [minValue, maxValue]; fires onValueChanged when it changes.</summary>
         public virtual float value
         {
-            get => whole ? Mathf.Round(current) : current;
+            get => current;
             set => Set(value, true);
         }
 
@@ -143,7 +130,6 @@ namespace UnityEngine.UI
         private void Set(float input, bool sendCallback)
         {
             float clamped = Mathf.Clamp(input, minimum, maximum);
-            if (whole) clamped = Mathf.Round(clamped);
             if (current == clamped) return;
             current = clamped;
             if (sendCallback) onValueChanged.Invoke(clamped);
