@@ -4,8 +4,7 @@
 // order at Engine.FrameStarted), as the real client receives them. Other players are simulated by the
 // host through the members below.
 // Host-facing members: Reachable, DropConnection, AddPlayer, SetPlayerProperties, SetRoomProperties,
-// RemovePlayer, OpenRoom, Rooms, GetRoom, Instantiate, SendRpc, SendSerialization, RpcSent,
-// GetBufferedRpcs, Reset.
+// RemovePlayer, OpenRoom, Rooms, Instantiate, SendRpc, SendSerialization, Reset.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -15,30 +14,19 @@ using UnityEngine;
 
 namespace Photon.Realtime
 {
-    /// <summary>An RPC as the local client sent it (see PhotonServer.RpcSent) or as the server buffers it.</summary>
-    public sealed class SentRpc
+    /// <summary>An RPC as the server buffers it for players who join later.</summary>
+    internal sealed class SentRpc
     {
-        internal SentRpc(PhotonView view, int viewId, string methodName, RpcTarget? target, Player targetPlayer, object[] parameters, Player sender)
+        internal SentRpc(int viewId, string methodName, object[] parameters)
         {
-            View = view;
             ViewID = viewId;
             MethodName = methodName;
-            Target = target;
-            TargetPlayer = targetPlayer;
             Parameters = parameters;
-            Sender = sender;
         }
 
-        public PhotonView View { get; }
-        public int ViewID { get; }
-        public string MethodName { get; }
-
-        /// <summary>The RpcTarget, or null when the RPC was sent to one player (TargetPlayer).</summary>
-        public RpcTarget? Target { get; }
-
-        public Player TargetPlayer { get; }
-        public object[] Parameters { get; }
-        public Player Sender { get; }
+        internal int ViewID { get; }
+        internal string MethodName { get; }
+        internal object[] Parameters { get; }
     }
 
     /// <summary>
@@ -80,21 +68,10 @@ namespace Photon.Realtime
         /// <summary>Host: whether the server answers; while false, a connect stays in ConnectingToMasterServer and the answers to other operations wait.</summary>
         public static bool Reachable = true;
 
-        /// <summary>Host: raised for every RPC the local client sends (whatever the target), e.g. to see what other players would receive.</summary>
-        public static event Action<SentRpc> RpcSent;
-
         /// <summary>Host: the rooms on the server, oldest first.</summary>
         public static IReadOnlyList<Room> Rooms => rooms.ToArray();
 
-        /// <summary>Host: the room of that name on the server, or null.</summary>
-        public static Room GetRoom(string name) => rooms.FirstOrDefault(r => r.Name == name);
-
-        /// <summary>Host: the RPCs the server keeps buffered for that view (sent with a buffered target and not removed).</summary>
-        public static IReadOnlyList<SentRpc> GetBufferedRpcs(PhotonView view)
-        {
-            if (view == null || !buffered.TryGetValue(view.ViewID, out List<SentRpc> list)) return Array.Empty<SentRpc>();
-            return list.ToArray();
-        }
+        private static Room GetRoom(string name) => rooms.FirstOrDefault(r => r.Name == name);
 
         /// <summary>Host: the connection is lost with that cause: on the next frame the client leaves any room silently, is Disconnected and OnDisconnected(cause) is called.</summary>
         public static void DropConnection(DisconnectCause cause)
@@ -383,22 +360,6 @@ namespace Photon.Realtime
                 }
                 RpcInvoker.Execute(view, methodName, parameters, sender, sentTime);
             });
-        }
-
-        internal static void NotifyRpcSent(SentRpc rpc)
-        {
-            if (RpcSent == null) return;
-            foreach (Action<SentRpc> handler in RpcSent.GetInvocationList())
-            {
-                try
-                {
-                    handler(rpc);
-                }
-                catch (Exception e)
-                {
-                    Debug.LogException(e);
-                }
-            }
         }
 
         internal static void Buffer(SentRpc rpc)

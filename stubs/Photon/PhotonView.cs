@@ -179,8 +179,7 @@ namespace Photon.Pun
             if (!CanSend(methodName)) return;
             object[] args = parameters ?? Array.Empty<object>();
             double now = PhotonNetwork.Time;
-            SentRpc rpc = new SentRpc(this, viewId, methodName, target, null, args, PhotonNetwork.LocalPlayer);
-            PhotonServer.NotifyRpcSent(rpc);
+            SentRpc rpc = new SentRpc(viewId, methodName, args);
             switch (target)
             {
                 case RpcTarget.All:
@@ -217,7 +216,6 @@ namespace Photon.Pun
             }
             object[] args = parameters ?? Array.Empty<object>();
             double now = PhotonNetwork.Time;
-            PhotonServer.NotifyRpcSent(new SentRpc(this, viewId, methodName, null, targetPlayer, args, PhotonNetwork.LocalPlayer));
             if (ReferenceEquals(targetPlayer, PhotonNetwork.LocalPlayer))
             {
                 RpcInvoker.Execute(this, methodName, args, PhotonNetwork.LocalPlayer, now);

@@ -67,13 +67,6 @@ namespace Cinemachine
         public Transform m_LookAt;
         public LensSettings m_Lens = new LensSettings(40f);
 
-        /// <summary>
-        /// Host: the Aim stage. null (the default): turn toward LookAt only when there is no Body
-        /// component (with Cinemachine3rdPersonFollow the rotation follows the Follow target, as with
-        /// Aim "Do nothing"); true: always turn toward LookAt when it is set; false: never.
-        /// </summary>
-        public bool? AimAtLookAt;
-
         public override Transform Follow
         {
             get => m_Follow;
@@ -112,8 +105,9 @@ namespace Cinemachine
                 Vector3 hand = m_Follow.position + rotation * (body.ShoulderOffset + Vector3.up * body.VerticalArmLength);
                 transform.SetPositionAndRotation(hand - (rotation * Vector3.forward) * body.CameraDistance, rotation);
             }
-            bool aim = AimAtLookAt ?? !hasBody;
-            if (aim && m_LookAt != null)
+            // With Cinemachine3rdPersonFollow the rotation follows the Follow target (Aim "Do nothing");
+            // without a Body component the camera turns toward LookAt.
+            if (!hasBody && m_LookAt != null)
             {
                 Vector3 direction = m_LookAt.position - transform.position;
                 if (direction.sqrMagnitude > 1E-10f) transform.rotation = Quaternion.LookRotation(direction, Vector3.up);

@@ -47,9 +47,8 @@ namespace UnityEngine
 
         [NonSerialized] private bool playing;
         [NonSerialized] private float playEnd;
-        [NonSerialized] private float oneShotEnd = float.NegativeInfinity;
 
-        /// <summary>Host: raised whenever a source starts a clip (Play or PlayOneShot), so the host can report the game's sounds.</summary>
+        /// <summary>Host: raised whenever a source starts a clip, so the host can report the game's sounds.</summary>
         public static event Action<AudioSource, AudioClip> Played;
 
         public AudioClip clip
@@ -117,14 +116,13 @@ namespace UnityEngine
             set => sourceOutput = value;
         }
 
-        /// <summary>True from Play for clip.length / |pitch| seconds of game time (until Stop when looping), and while a one-shot lasts; false once disabled.</summary>
+        /// <summary>True from Play for clip.length / |pitch| seconds of game time (until Stop when looping); false once disabled.</summary>
         public bool isPlaying
         {
             get
             {
                 if (!isActiveAndEnabled) return false;
-                if (playing && (sourceLoop || Time.time < playEnd)) return true;
-                return Time.time < oneShotEnd;
+                return playing && (sourceLoop || Time.time < playEnd);
             }
         }
 
@@ -141,28 +139,9 @@ namespace UnityEngine
             Played?.Invoke(this, sourceClip);
         }
 
-        public void PlayOneShot(AudioClip clip) => PlayOneShot(clip, 1f);
-
-        public void PlayOneShot(AudioClip clip, float volumeScale)
-        {
-            if (!IsAlive(clip))
-            {
-                Debug.LogError("PlayOneShot was called with a null AudioClip.");
-                return;
-            }
-            if (!isActiveAndEnabled)
-            {
-                Debug.LogWarning("Can not play a disabled audio source");
-                return;
-            }
-            oneShotEnd = Mathf.Max(oneShotEnd, Time.time + Duration(clip));
-            Played?.Invoke(this, clip);
-        }
-
         public void Stop()
         {
             playing = false;
-            oneShotEnd = float.NegativeInfinity;
         }
 
         private float Duration(AudioClip c)

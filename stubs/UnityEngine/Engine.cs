@@ -606,12 +606,6 @@ namespace UnityEngine
             c.destroyed = true;
         }
 
-        internal static void KeepOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.keepOnLoad = true;
-        }
-
         // ---------------- scenes ----------------
 
         internal static void RequestScene(string name)
@@ -630,7 +624,7 @@ namespace UnityEngine
             Safe(SceneUnloading);
             foreach (GameObject go in LiveObjects())
             {
-                if (go.transform.parent is null && !go.keepOnLoad) DestroyNow(go);
+                if (go.transform.parent is null) DestroyNow(go);
             }
             SceneManager.activeScene = new Scene(name);
             loadingDepth++;

@@ -15,7 +15,6 @@ namespace UnityEngine
         [NonSerialized] internal readonly List<Component> components = new List<Component>();
         [NonSerialized] internal Transform transformComponent;
         [NonSerialized] internal bool isAsset;
-        [NonSerialized] internal bool keepOnLoad;
         [NonSerialized] internal bool awakened;
         private bool active = true;
 

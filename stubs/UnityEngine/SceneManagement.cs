@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.SceneManagement: LoadScene hands the load to the engine stand-in, which
-// destroys the current scene's objects (not those kept with DontDestroyOnLoad) and runs the builder the
-// host registered under that name, at the start of the next frame.
+// destroys the current scene's objects and runs the builder the host registered under that name, at the
+// start of the next frame.
 namespace UnityEngine.SceneManagement
 {
     public struct Scene
