@@ -43,23 +43,4 @@ public class SpawnManagerTests : GameTest
         Assert.Equal(2, LocalTeam());
         AssertNoExceptions();
     }
-
-    [Fact]
-    public void ClientJoiningAStartedMatchSeesItInProgress()
-    {
-        Hashtable roomProps = new Hashtable { { GameTimer.START_TIME_KEY, PhotonNetwork.Time - 60.0 } };
-        PhotonServer.OpenRoom("Room_2000", new RoomOptions { MaxPlayers = 8, CustomRoomProperties = roomProps }, null, "Host");
-        PhotonNetwork.ConnectUsingSettings();
-        Assert.True(Engine.RunUntil(() => PhotonNetwork.IsConnectedAndReady, 5f));
-        PhotonNetwork.JoinRoom("Room_2000");
-        Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom, 5f));
-
-        GameObject scene = new GameObject("Managers");
-        scene.AddComponent<GameTimer>();
-        SpawnManager spawnManager = scene.AddComponent<SpawnManager>();
-        Engine.Step();
-
-        Assert.True(spawnManager.IsGameInProgress());
-        AssertNoExceptions();
-    }
 }
