@@ -177,16 +177,8 @@ public class BotTests : GameTest
         DeathmatchController.Instance.EndMatch();
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 5f));
         Engine.Run(1f);
-        Do("click StartGame");
-        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Floor layout", 5f));
-        Engine.Step();
-        Do("click SelectCharacter2");
-        Engine.Run(0.6f);
-        Do("click ReadyButton");
-        Assert.True(Engine.RunUntil(() => P_Movement.LocalPlayerInstance != null, 20f));
-        Engine.Step();
 
-        AssertWoundedBotReachesCover(P_Movement.LocalPlayerInstance);
+        AssertWoundedBotReachesCover(PlayFromLobby(2));
         AssertNoExceptions();
     }
 

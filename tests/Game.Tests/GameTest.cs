@@ -61,14 +61,26 @@ public abstract class GameTest : IDisposable
 
     protected static T Find<T>(string name) => Host.Find(name).GetComponent<T>();
 
-    /// <summary>Plays from the menu through the lobby and the hero selection until the hero spawns; returns it.</summary>
-    protected static GameObject EnterMatch(int hero = 0)
+    /// <summary>Starts the game, logs in as Alice and plays until the lobby is loaded.</summary>
+    protected static void GoToLobby()
     {
         Launch();
         Do("type Username Alice");
         Do("click Login");
         Do("click StartGame");
         Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Lobby", 2f));
+    }
+
+    /// <summary>Plays from the menu through the lobby and the hero selection until the hero spawns; returns it.</summary>
+    protected static GameObject EnterMatch(int hero = 0)
+    {
+        GoToLobby();
+        return PlayFromLobby(hero);
+    }
+
+    /// <summary>From the lobby, starts a public match, picks the hero and readies until it spawns; returns it.</summary>
+    protected static GameObject PlayFromLobby(int hero)
+    {
         Do("click StartGame");
         Assert.True(Engine.RunUntil(() => UnityEngine.SceneManagement.SceneManager.GetActiveScene().name == "Floor layout", 2f));
         Engine.Step();

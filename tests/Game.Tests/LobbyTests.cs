@@ -9,15 +9,6 @@ using Xunit;
 
 public class LobbyTests : GameTest
 {
-    private static void GoToLobby()
-    {
-        Launch();
-        Do("type Username Alice");
-        Do("click Login");
-        Do("click StartGame");
-        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 2f));
-    }
-
     [Fact]
     public void PublicMatchOfAModeCreatesARoomInThatModesLobbyAndStartsTheMatch()
     {

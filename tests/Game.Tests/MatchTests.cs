@@ -10,15 +10,6 @@ using Xunit;
 
 public class MatchTests : GameTest
 {
-    private static void EnterLobbyRoom()
-    {
-        Launch();
-        Do("type Username Alice");
-        Do("click Login");
-        Do("click StartGame");
-        Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 2f);
-    }
-
     [Fact]
     public void ReadyHeroSpawnsAfterTheCountdown()
     {
@@ -34,7 +25,7 @@ public class MatchTests : GameTest
     [Fact]
     public void TeammatesHeroIsLockedAndThePickIsPublished()
     {
-        EnterLobbyRoom();
+        GoToLobby();
         Do("click StartGame");
         Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Floor layout", 2f);
         Do("peer join Bob");
@@ -60,7 +51,7 @@ public class MatchTests : GameTest
     [Fact]
     public void UnreadyPlayerGetsARandomFreeHeroWhenTheMatchStarts()
     {
-        EnterLobbyRoom();
+        GoToLobby();
         Do("click StartGame");
         Assert.True(Engine.RunUntil(() => P_Movement.LocalPlayerInstance != null, 20f));
         string hero = (string)PhotonNetwork.LocalPlayer.CustomProperties["character"];
@@ -70,7 +61,7 @@ public class MatchTests : GameTest
     [Fact]
     public void LateJoinerSpawnsIntoTheRunningMatch()
     {
-        EnterLobbyRoom();
+        GoToLobby();
         Room room = PhotonServer.OpenRoom("Room_4242", new RoomOptions { MaxPlayers = 8 }, new TypedLobby("KillCount", LobbyType.Default), "Bob");
         PhotonServer.SetRoomProperties(room, new Hashtable { { "StartTime", PhotonNetwork.Time - 60.0 } });
         Do("click JoinKillCountRoom");
@@ -190,7 +181,7 @@ public class MatchTests : GameTest
     [Fact]
     public void ReturningFromAPrivateMatchRestoresTheWaitingRoom()
     {
-        EnterLobbyRoom();
+        GoToLobby();
         Do("click OpenChooseRoomOptionPannel");
         Do("click CreatePrivateRoom");
         Engine.Run(0.3f);
