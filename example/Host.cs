@@ -140,7 +140,7 @@ public static class Host
             }
             case "pref":
                 return parts[1] + " = " + (PlayerPrefs.HasKey(parts[1])
-                    ? PlayerPrefs.GetString(parts[1], PlayerPrefs.GetInt(parts[1], 0).ToString(CultureInfo.InvariantCulture))
+                    ? PlayerPrefs.GetString(parts[1], PlayerPrefs.GetFloat(parts[1], PlayerPrefs.GetInt(parts[1], 0)).ToString(CultureInfo.InvariantCulture))
                     : "(none)");
             case "room":
                 return arg + " = " + (PhotonNetwork.CurrentRoom != null && PhotonNetwork.CurrentRoom.CustomProperties.TryGetValue(arg, out object roomValue)

@@ -131,7 +131,7 @@ public static class Prefabs
     {
         GameObject go = Obj("BotBullet");
         BotBullet botBullet = go.AddComponent<BotBullet>();
-        botBullet.hitLayers = ~LayerMask.GetMask("Ignore Raycast", "FriendlyShield");
+        botBullet.hitLayers = ~LayerMask.GetMask("Ignore Raycast");
         botBullet.defaultHitEffect = spark;
         botBullet.fleshHitEffect = blood;
         botBullet.objectHitSound = Sound("BulletImpact", 0.2f);

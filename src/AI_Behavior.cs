@@ -153,10 +153,16 @@ public class AI_Behavior : MonoBehaviour
     Vector3 lastPathCheckTargetPos;
     Vector3 lastPathCheckBotPos;
 
+    // Weapon alerts every bot on each shot, also one spawned earlier in the same frame, before its
+    // Start has run.
+    private void Awake()
+    {
+        agent = GetComponent<NavMeshAgent>();
+    }
+
     private void Start()
     {
         InitializeCoverCache();
-        agent = GetComponent<NavMeshAgent>();
         controller = GetComponent<SimpleBotController>();
         botAttack = GetComponent<BotAttack>();
         botHealth = GetComponent<BotHealth>();

@@ -121,9 +121,10 @@ public class DeathmatchController : MonoBehaviourPunCallbacks
             PlayerPrefs.SetInt("BestStrike", bestStreak);
         }
 
-        // LevelSystem turns these into XP in the menu and then deletes them.
-        PlayerPrefs.SetInt("PendingMatchKills", localKills);
-        PlayerPrefs.SetInt("PendingMatchWon", won ? 1 : 0);
+        // LevelSystem turns these into XP in the menu and then deletes them; until then the kills of
+        // every match add up and a win is kept.
+        PlayerPrefs.SetInt("PendingMatchKills", PlayerPrefs.GetInt("PendingMatchKills", 0) + localKills);
+        if (won) PlayerPrefs.SetInt("PendingMatchWon", 1);
         PlayerPrefs.Save();
     }
 

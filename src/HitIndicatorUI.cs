@@ -103,8 +103,9 @@ public class HitIndicatorUI : MonoBehaviour
 
         Debug.Log($"Activating indicator: {pooledIndicator.name}");
 
-        // Trigger hit animation
-        Animator indicatorAnimator = pooledIndicator.GetComponentInChildren<Animator>(true);
+        // Trigger hit animation; an Animator ignores parameters while its object is inactive.
+        pooledIndicator.SetActive(true);
+        Animator indicatorAnimator = pooledIndicator.GetComponentInChildren<Animator>();
         if (indicatorAnimator != null)
         {
             Debug.Log("Setting Hit trigger on animator");

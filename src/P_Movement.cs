@@ -38,6 +38,7 @@ public class P_Movement : MonoBehaviour
 
     private readonly ControlleMovement movement = new HandleMovement();
     private Climbable climbable;
+    private PlayerHealth playerHealth;
     private List<GameObject> weapons;
     private bool movementStopped;
 
@@ -48,6 +49,7 @@ public class P_Movement : MonoBehaviour
             LocalPlayerInstance = gameObject;
         }
         climbable = GetComponent<Climbable>();
+        playerHealth = GetComponent<PlayerHealth>();
         movement.ChangeWeaponAction = weaponManagement.ChangeWeapon;
     }
 
@@ -71,7 +73,7 @@ public class P_Movement : MonoBehaviour
 
     private void Update()
     {
-        if (photonView.IsMine)
+        if (photonView.IsMine && playerHealth.CurrentHealth > 0)
         {
             if (!movementStopped)
             {

@@ -19,8 +19,10 @@ public class PlayerCameraController : MonoBehaviour
 
     // --- PRIVATE VARIABLES ---
     private Cinemachine3rdPersonFollow thirdPersonFollow;
-    private float defaultDistance;
-    private float normalFOV;
+    // Shared by every hero: a respawned hero must not take the dying hero's zoom as its normal.
+    private static CinemachineVirtualCamera normalsCamera;
+    private static float defaultDistance;
+    private static float normalFOV;
     private PhotonView photonView;
 
     void Awake()
@@ -37,10 +39,12 @@ public class PlayerCameraController : MonoBehaviour
         }
 
         thirdPersonFollow = virtualCamera.GetCinemachineComponent<Cinemachine3rdPersonFollow>();
+        if (virtualCamera == normalsCamera) return;
+        normalsCamera = virtualCamera;
         if (thirdPersonFollow != null)
         {
-            // Normal values are read once, before any zoom, so releasing the key eases back to
-            // them.
+            // Normal values are read once per camera, before any zoom, so releasing the key eases
+            // back to them.
             defaultDistance = thirdPersonFollow.CameraDistance;
         }
 

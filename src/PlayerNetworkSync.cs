@@ -35,11 +35,8 @@ public class PlayerNetworkSync : MonoBehaviour, IPunObservable
             controller.enabled = photonView.IsMine;
         }
 
-        if (photonView.IsMine)
-        {
-            targetPosition = transform.position;
-            targetRotation = transform.rotation;
-        }
+        targetPosition = transform.position;
+        targetRotation = transform.rotation;
     }
 
     void Update()

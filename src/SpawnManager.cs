@@ -18,6 +18,8 @@ public class SpawnManager : MonoBehaviour
     [Header("Spawn Locations")]
     public Transform[] spawnPoints;
 
+    // Player properties outlive the room, so a "team" is kept only in the room it was set in.
+    private static string teamRoomName;
     private string selectedCharacter;
     private bool hasSpawned;
 
@@ -35,12 +37,13 @@ public class SpawnManager : MonoBehaviour
     }
 
     /// <summary>
-    /// A team already set is kept; otherwise the local player joins the team with fewer players,
+    /// A team already set in this room is kept; otherwise the local player joins the team with fewer players,
     /// team 1 on a tie.
     /// </summary>
     private void AssignTeam()
     {
-        if (PhotonNetwork.LocalPlayer.CustomProperties.ContainsKey("team")) return;
+        if (PhotonNetwork.LocalPlayer.CustomProperties.ContainsKey("team") &&
+            teamRoomName == PhotonNetwork.CurrentRoom.Name) return;
 
         int team1Count = 0;
         int team2Count = 0;
@@ -58,6 +61,7 @@ public class SpawnManager : MonoBehaviour
         Hashtable props = new Hashtable();
         props["team"] = team;
         PhotonNetwork.LocalPlayer.SetCustomProperties(props);
+        teamRoomName = PhotonNetwork.CurrentRoom.Name;
         Debug.Log($"SpawnManager: joined team {team}.");
     }
 

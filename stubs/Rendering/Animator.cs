@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Animator, AnimatorStateInfo and AnimationClip: the Animator keeps its
 // parameters, layer weights and each layer's current state as plain values. There is no state machine
-// and no playback: a trigger stays set until ResetTrigger, and Play only records the state name.
+// and no playback: a trigger stays set until ResetTrigger, and Play only records the state name. As in
+// Unity, parameters set while the Animator's object is inactive are ignored with a warning.
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -36,10 +37,18 @@ namespace UnityEngine
 
         // ---------------- parameters ----------------
 
+        private bool IsPlaying()
+        {
+            if (gameObject.activeInHierarchy) return true;
+            Debug.LogWarning("Animator is not playing an AnimatorController");
+            return false;
+        }
+
         public void SetFloat(string name, float value) => SetFloat(StringToHash(name), value);
 
         public void SetFloat(int id, float value)
         {
+            if (!IsPlaying()) return;
             floats[id] = value;
             floatVelocities.Remove(id);
         }
@@ -54,7 +63,7 @@ namespace UnityEngine
                 SetFloat(id, value);
                 return;
             }
-            if (deltaTime <= 0f) return;
+            if (deltaTime <= 0f || !IsPlaying()) return;
             floats.TryGetValue(id, out float current);
             floatVelocities.TryGetValue(id, out float velocity);
             floats[id] = Mathf.SmoothDamp(current, value, ref velocity, dampTime, Mathf.Infinity, deltaTime);
@@ -69,7 +78,10 @@ namespace UnityEngine
 
         public void SetBool(string name, bool value) => SetBool(StringToHash(name), value);
 
-        public void SetBool(int id, bool value) => bools[id] = value;
+        public void SetBool(int id, bool value)
+        {
+            if (IsPlaying()) bools[id] = value;
+        }
 
         /// <summary>Bools and triggers share one store, so this also reports whether a trigger is set.</summary>
         public bool GetBool(string name) => GetBool(StringToHash(name));
@@ -78,11 +90,11 @@ namespace UnityEngine
 
         public void SetTrigger(string name) => SetTrigger(StringToHash(name));
 
-        public void SetTrigger(int id) => bools[id] = true;
+        public void SetTrigger(int id) => SetBool(id, true);
 
         public void ResetTrigger(string name) => ResetTrigger(StringToHash(name));
 
-        public void ResetTrigger(int id) => bools[id] = false;
+        public void ResetTrigger(int id) => SetBool(id, false);
 
         // ---------------- layers ----------------
 

@@ -114,6 +114,12 @@ public class BotTests : GameTest
 
         Assert.True(FlatDistance(viper.GetComponent<NavMeshAgent>().destination, player.transform.position) < 1.5f);
         Assert.True(Engine.RunUntil(() => SeenBy(viper) == player.transform, 5f));
+
+        // A bot spawned earlier in the frame of a shot, before its Start has run, hears it too.
+        GameObject raptor = Object.Instantiate(Prefabs.Bots[0], player.transform.position + new Vector3(-25f, 0f, 24f), Quaternion.identity);
+        raptor.GetComponent<AI_Behavior>().HearSound(player.transform.position);
+        Assert.True(FlatDistance(raptor.GetComponent<NavMeshAgent>().destination, player.transform.position) < 1.5f);
+        Engine.Step();
         AssertNoExceptions();
     }
 

@@ -332,7 +332,19 @@ public class CombatTests : GameTest
         Do("key Q");
         Assert.True(Active("Shield"));
         Assert.Equal(LayerMask.NameToLayer("FriendlyShield"), Host.Find("Shield").layer);
-        Engine.Run(9.8f);
+        // Past the spawn protection, a bot's bullet stops at the shield.
+        Engine.Run(5.4f);
+        GameObject bullet = BotBulletPool.Instance.GetBullet(Prefabs.BotBullet);
+        bullet.transform.position = player.transform.position + new Vector3(0f, 1f, 10f);
+        bullet.SetActive(true);
+        bullet.GetComponent<BotBullet>().damage = 30f;
+        bullet.GetComponent<BotBullet>().SetDirection(-Vector3.forward);
+        System.Console.WriteLine("DBG bullet at " + bullet.transform.position + " active " + bullet.activeSelf + " inv " + player.GetComponent<PlayerHealth>().IsInvulnerable);
+        for (int i = 0; i < 4; i++) { Engine.Step(); System.Console.WriteLine("DBG " + bullet.transform.position + " " + bullet.activeSelf + " hp " + player.GetComponent<PlayerHealth>().CurrentHealth); }
+        Engine.Run(0.2f);
+        PlayerHealth health = player.GetComponent<PlayerHealth>();
+        Assert.Equal(health.maxHealth, health.CurrentHealth);
+        Engine.Run(4.2f);
         Assert.True(Active("Shield"));
         Engine.Run(0.3f);
         Assert.False(Active("Shield"));

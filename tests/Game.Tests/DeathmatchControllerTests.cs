@@ -50,6 +50,9 @@ public class DeathmatchControllerTests : GameTest
         JoinTeamOne();
         PlayerPrefs.SetInt("TotalKills", 5);
         PlayerPrefs.SetInt("BestStrike", 1);
+        // A won match with 12 kills whose XP the menu has not given yet.
+        PlayerPrefs.SetInt("PendingMatchKills", 12);
+        PlayerPrefs.SetInt("PendingMatchWon", 1);
 
         GameObject managers = new GameObject("Managers");
         GameTimer timer = managers.AddComponent<GameTimer>();
@@ -71,8 +74,8 @@ public class DeathmatchControllerTests : GameTest
         Assert.Equal(1, PlayerPrefs.GetInt("TotalLosses"));
         Assert.False(PlayerPrefs.HasKey("TotalWins"));
         Assert.Equal(2, PlayerPrefs.GetInt("BestStrike"));
-        Assert.Equal(3, PlayerPrefs.GetInt("PendingMatchKills"));
-        Assert.Equal(0, PlayerPrefs.GetInt("PendingMatchWon", -1));
+        Assert.Equal(15, PlayerPrefs.GetInt("PendingMatchKills"));
+        Assert.Equal(1, PlayerPrefs.GetInt("PendingMatchWon"));
         AssertNoExceptions();
     }
 }

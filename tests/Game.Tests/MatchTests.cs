@@ -83,11 +83,24 @@ public class MatchTests : GameTest
         Vector3 expected = player.transform.position + player.transform.rotation * new Vector3(0.6f, 1.8f, -3.5f);
         Assert.True(Vector3.Distance(expected, camera.position) < 0.05f);
         CinemachineVirtualCamera playerCam = Host.Find("PlayerCam").GetComponent<CinemachineVirtualCamera>();
+        Cinemachine3rdPersonFollow follow = playerCam.GetCinemachineComponent<Cinemachine3rdPersonFollow>();
+        float normalFov = playerCam.m_Lens.FieldOfView;
+        float normalDistance = follow.CameraDistance;
         Do("hold Mouse1");
         Do("wait 1");
         Assert.Equal(35f, playerCam.m_Lens.FieldOfView, 0);
         Assert.Equal(35f, Camera.main.fieldOfView, 0);
-        Assert.Equal(2f, playerCam.GetCinemachineComponent<Cinemachine3rdPersonFollow>().CameraDistance, 1);
+        Assert.Equal(2f, follow.CameraDistance, 1);
+
+        // Killed while aiming: the respawned hero zooms back out to the normal view on release.
+        Engine.Run(4.5f);
+        PhotonView view = player.GetComponent<PhotonView>();
+        view.RPC("TakeBotDamage", view.Owner, 500f, "Raptor 1", Vector3.zero);
+        Assert.True(Engine.RunUntil(() => player == null, 5f));
+        Do("release Mouse1");
+        Do("wait 2");
+        Assert.Equal(normalFov, playerCam.m_Lens.FieldOfView, 1);
+        Assert.Equal(normalDistance, follow.CameraDistance, 1);
     }
 
     [Fact]
@@ -115,7 +128,12 @@ public class MatchTests : GameTest
         Assert.Contains("Alice", Find<TMP_Text>("KillLog0Victim").text);
         Assert.Equal(1, PlayersInfoManager.Instance.Deaths);
 
-        Engine.Run(3.8f);
+        // The dead hero does not walk.
+        Vector3 deadAt = player.transform.position;
+        Do("hold W");
+        Engine.Run(3.7f);
+        Assert.Equal(deadAt, player.transform.position);
+        Do("release W");
         Assert.True(player != null);
         Engine.Run(0.4f);
         Assert.True(player == null);
@@ -225,7 +243,10 @@ public class MatchTests : GameTest
         }
 
         // The other client's copy of this player, which it does not own, reads the stream.
-        GameObject copy = PhotonServer.Instantiate(bob, "Terra", Vector3.zero, Quaternion.identity);
+        GameObject copy = PhotonServer.Instantiate(bob, "Terra", new Vector3(10f, 0f, 10f), Quaternion.identity);
+        Engine.Run(0.2f);
+        // Until data arrives the copy stays where it was instantiated.
+        Assert.Equal(new Vector3(10f, 0f, 10f), copy.transform.position);
         PhotonServer.SendSerialization(copy.GetComponent<PhotonView>(), written.ToArray());
         Engine.Run(1f);
         // The copy stands where the owner was when it wrote, on this client's screen.

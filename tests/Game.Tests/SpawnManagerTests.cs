@@ -39,8 +39,18 @@ public class SpawnManagerTests : GameTest
         Engine.Step();
         new GameObject("SpawnManager").AddComponent<SpawnManager>();
         Engine.Run(0.5f);
-
         Assert.Equal(2, LocalTeam());
+
+        // The player's properties outlive the room; in the next room the team is balanced again.
+        PhotonNetwork.LeaveRoom();
+        Assert.True(Engine.RunUntil(() => PhotonNetwork.IsConnectedAndReady && !PhotonNetwork.InRoom, 5f));
+        PhotonNetwork.CreateRoom("Room_2000", new RoomOptions { MaxPlayers = 8 });
+        Assert.True(Engine.RunUntil(() => PhotonNetwork.InRoom, 5f));
+        AddPlayerOnTeam("F", 2);
+        Engine.Step();
+        new GameObject("SpawnManager").AddComponent<SpawnManager>();
+        Engine.Run(0.5f);
+        Assert.Equal(1, LocalTeam());
         AssertNoExceptions();
     }
 }
