@@ -152,7 +152,9 @@ public static class Prefabs
         body.layer = layer;
         MeshRenderer renderer = body.AddComponent<MeshRenderer>();
         renderer.sharedMaterials = new[] { new Material(material) { name = "Dissolve" }, new Material(material) { name = "Ghost" } };
-        body.AddComponent<Outline>();
+        Outline outline = body.AddComponent<Outline>();
+        outline.teamColor = Color.blue;
+        outline.enemyColor = Color.red;
         return renderer;
     }
 

@@ -69,15 +69,13 @@ public class GameTimer : MonoBehaviour
     }
 
     /// <summary>
-    /// Seconds left of the countdown while it runs, then of the match; 0 before the countdown and
-    /// after the match.
+    /// Seconds left of the countdown while it runs; 0 before and after it.
     /// </summary>
     public float GetTimeRemaining()
     {
         double elapsed = GetElapsed();
         if (elapsed < 0) return 0f;
-        if (elapsed < countdownDuration) return (float)(countdownDuration - elapsed);
-        return Mathf.Max(0f, (float)(countdownDuration + matchDuration - elapsed));
+        return Mathf.Max(0f, (float)(countdownDuration - elapsed));
     }
 
     /// <summary>

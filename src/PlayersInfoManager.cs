@@ -3,15 +3,12 @@ using Photon.Pun;
 using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 /// <summary>
-/// Counts the local player's kills, deaths and kill streak in this match, and the bot duel counts
+/// Counts the local player's kill streak in this match, and the bot duel counts
 /// in room properties "BotKills_&lt;name&gt;" and "BotDeaths_&lt;name&gt;", which BotManager clears.
 /// </summary>
 public class PlayersInfoManager : MonoBehaviour
 {
     public static PlayersInfoManager Instance;
-
-    public int Kills { get; private set; }
-    public int Deaths { get; private set; }
 
     /// <summary>
     /// The longest run of kills without dying in this match; saved as "BestStrike" at the end.
@@ -27,7 +24,6 @@ public class PlayersInfoManager : MonoBehaviour
 
     public void AddKill()
     {
-        Kills++;
         currentStreak++;
         if (currentStreak > BestStreak)
         {
@@ -37,7 +33,6 @@ public class PlayersInfoManager : MonoBehaviour
 
     public void AddDeath()
     {
-        Deaths++;
         currentStreak = 0;
     }
 

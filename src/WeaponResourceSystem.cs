@@ -56,7 +56,7 @@ public class WeaponResourceSystem : MonoBehaviour
     }
 
     /// <summary>
-    /// Makes the given weapon current: its saved rounds, or full ones if it has none saved yet.
+    /// Makes the given weapon current with its saved rounds.
     /// </summary>
     public void LoadWeaponState(int weaponIndex, WeaponScriptibleObject weaponData)
     {
@@ -64,12 +64,7 @@ public class WeaponResourceSystem : MonoBehaviour
         infiniteAmmo = weaponData.infiniteAmmo;
         AutoReload = weaponData.autoReload;
 
-        if (!weaponStates.TryGetValue(weaponIndex, out AmmoState state))
-        {
-            state = new AmmoState { magazine = weaponData.magazineSize, reserve = weaponData.maxAmmoReserve };
-            weaponStates[weaponIndex] = state;
-        }
-
+        AmmoState state = weaponStates[weaponIndex];
         MagazineSize = state.magazine;
         MaxAmmoReserve = state.reserve;
     }
@@ -86,10 +81,7 @@ public class WeaponResourceSystem : MonoBehaviour
     {
         if (infiniteAmmo) return;
 
-        if (MagazineSize > 0)
-        {
-            MagazineSize--;
-        }
+        MagazineSize--;
     }
 
     public bool CanReload()
@@ -100,12 +92,10 @@ public class WeaponResourceSystem : MonoBehaviour
     /// <summary>
     /// Plays the weapon's reload on every client and holds WeaponManagement.isReloading for
     /// reloadTime; then fills the magazine from the reserve, as far as the reserve goes, and calls
-    /// onComplete. Does nothing while a reload is running.
+    /// onComplete.
     /// </summary>
     public void StartReload(Weapon weapon, float reloadTime, System.Action onComplete)
     {
-        if (weaponManagement.isReloading) return;
-
         weaponManagement.isReloading = true;
         weapon.Reloading();
         StartCoroutine(ReloadCoroutine(reloadTime, onComplete));

@@ -2,7 +2,6 @@
 // properties and the DebugLevel of the peer's log output.
 using System.Collections;
 using System.Collections.Generic;
-using System.Text;
 
 namespace ExitGames.Client.Photon
 {
@@ -16,10 +15,6 @@ namespace ExitGames.Client.Photon
         {
         }
 
-        public Hashtable(int capacity) : base(capacity)
-        {
-        }
-
         public new object this[object key]
         {
             get => TryGetValue(key, out object value) ? value : null;
@@ -27,21 +22,6 @@ namespace ExitGames.Client.Photon
         }
 
         public new DictionaryEntryEnumerator GetEnumerator() => new DictionaryEntryEnumerator(base.GetEnumerator());
-
-        public override string ToString()
-        {
-            StringBuilder text = new StringBuilder("{");
-            bool first = true;
-            foreach (KeyValuePair<object, object> pair in (Dictionary<object, object>)this)
-            {
-                if (!first) text.Append(", ");
-                first = false;
-                text.Append('(').Append(pair.Key.GetType().Name).Append(')').Append(pair.Key).Append('=');
-                if (pair.Value == null) text.Append("null");
-                else text.Append('(').Append(pair.Value.GetType().Name).Append(')').Append(pair.Value);
-            }
-            return text.Append('}').ToString();
-        }
     }
 
     /// <summary>Enumerates a Hashtable as DictionaryEntry values.</summary>

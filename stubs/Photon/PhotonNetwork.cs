@@ -337,19 +337,19 @@ namespace Photon.Pun
 
         /// <summary>
         /// Clones the prefab registered under that name (see PrefabPool) inactive, gives its PhotonViews
-        /// ViewIDs owned by the local player and the data, then activates it (Awake sees photonView.IsMine).
+        /// ViewIDs owned by the local player, then activates it (Awake sees photonView.IsMine).
         /// </summary>
-        public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation, byte group = 0, object[] data = null)
+        public static GameObject Instantiate(string prefabName, Vector3 position, Quaternion rotation)
         {
             if (CurrentRoom == null || !InRoom)
             {
                 Debug.LogError($"Can not Instantiate before the client joined/created a room. State: {NetworkClientState}");
                 return null;
             }
-            return NetworkInstantiate(LocalPlayer, prefabName, position, rotation, data);
+            return NetworkInstantiate(LocalPlayer, prefabName, position, rotation);
         }
 
-        internal static GameObject NetworkInstantiate(Player owner, string prefabName, Vector3 position, Quaternion rotation, object[] data)
+        internal static GameObject NetworkInstantiate(Player owner, string prefabName, Vector3 position, Quaternion rotation)
         {
             if (PrefabPool == null)
             {
@@ -368,7 +368,7 @@ namespace Photon.Pun
             }
             foreach (PhotonView view in photonViews)
             {
-                view.SetupInstantiated(AllocateViewId(owner.ActorNumber), owner, data, go);
+                view.SetupInstantiated(AllocateViewId(owner.ActorNumber), owner, go);
             }
             go.SetActive(true);
             return go;
@@ -405,7 +405,7 @@ namespace Photon.Pun
             Destroy(targetView.gameObject);
         }
 
-        /// <summary>Unregisters the object's views at once, drops their buffered RPCs and destroys it (end of frame).</summary>
+        /// <summary>Unregisters the object's views at once and destroys it (end of frame).</summary>
         internal static void LocalDestroy(GameObject go)
         {
             PhotonView[] photonViews = go.GetComponentsInChildren<PhotonView>(true);
@@ -413,14 +413,13 @@ namespace Photon.Pun
             foreach (PhotonView view in photonViews)
             {
                 instantiated |= view.isInstantiated;
-                PhotonServer.RemoveBuffered(view.ViewID);
                 UnregisterView(view, view.ViewID);
             }
             if (instantiated && PrefabPool != null) PrefabPool.Destroy(go);
             else Object.Destroy(go);
         }
 
-        /// <summary>Removes the RPCs the server keeps buffered for the view (owner or master client only).</summary>
+        /// <summary>Owner or master client only; the stand-in server buffers no RPCs, so nothing else happens.</summary>
         public static void RemoveRPCs(PhotonView targetPhotonView)
         {
             if (targetPhotonView == null) return;
@@ -432,9 +431,7 @@ namespace Photon.Pun
             if (!targetPhotonView.IsMine && !IsMasterClient)
             {
                 Debug.LogError($"Error: PhotonNetwork.RemoveRPCs({targetPhotonView}) only possible for your own views or, as master client, for others.");
-                return;
             }
-            PhotonServer.RemoveBuffered(targetPhotonView.ViewID);
         }
 
         // ---------------- reset ----------------

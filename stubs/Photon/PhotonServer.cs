@@ -1,6 +1,6 @@
 // Stand-in for Photon's server (the Photon Cloud master and game servers), which is not rebuilt: an
-// in-process simulation with ONE local client. It keeps the rooms, their players and the buffered
-// RPCs, and delivers every answer and event to the client on a later frame (queued, dispatched in
+// in-process simulation with ONE local client. It keeps the rooms and their players (no RPCs are
+// buffered: no late-joining client is simulated), and delivers every answer and event to the client on a later frame (queued, dispatched in
 // order at Engine.FrameStarted), as the real client receives them. Other players are simulated by the
 // host through the members below.
 // Host-facing members: Reachable, DropConnection, AddPlayer, SetPlayerProperties, SetRoomProperties,
@@ -14,21 +14,6 @@ using UnityEngine;
 
 namespace Photon.Realtime
 {
-    /// <summary>An RPC as the server buffers it for players who join later.</summary>
-    internal sealed class SentRpc
-    {
-        internal SentRpc(int viewId, string methodName, object[] parameters)
-        {
-            ViewID = viewId;
-            MethodName = methodName;
-            Parameters = parameters;
-        }
-
-        internal int ViewID { get; }
-        internal string MethodName { get; }
-        internal object[] Parameters { get; }
-    }
-
     /// <summary>
     /// Host: the stand-in for Photon's server. Changes the host makes to the room the local client is in
     /// reach the client on the next frame (with the matching callback), in order with the client's own
@@ -48,7 +33,6 @@ namespace Photon.Realtime
 
         private static readonly List<Pending> queue = new List<Pending>();
         private static readonly List<Room> rooms = new List<Room>();
-        private static readonly Dictionary<int, List<SentRpc>> buffered = new Dictionary<int, List<SentRpc>>();
         private static int ticks;
         private static int epoch;
         private static bool connectPending;
@@ -185,20 +169,19 @@ namespace Photon.Realtime
         /// Host: another player network-instantiates a prefab (from PhotonNetwork.PrefabPool) in the local
         /// client's room; the object arrives now, owned by that player (ViewIDs owner.ActorNumber * 1000 + n).
         /// </summary>
-        public static GameObject Instantiate(Player owner, string prefabName, Vector3 position, Quaternion rotation, object[] data = null)
+        public static GameObject Instantiate(Player owner, string prefabName, Vector3 position, Quaternion rotation)
         {
             if (owner == null || !PhotonNetwork.InRoom || owner.room != PhotonNetwork.CurrentRoom)
             {
                 Debug.LogError("PhotonServer.Instantiate: the owner must be a player in the room the local client is in.");
                 return null;
             }
-            return PhotonNetwork.NetworkInstantiate(owner, prefabName, position, rotation, data);
+            return PhotonNetwork.NetworkInstantiate(owner, prefabName, position, rotation);
         }
 
         /// <summary>Host: another player's RPC reaches the local client on the next frame (PhotonMessageInfo.Sender is that player).</summary>
         public static void SendRpc(Player sender, PhotonView view, string methodName, params object[] parameters)
         {
-            double sentTime = PhotonNetwork.Time;
             Enqueue(Unbound, () =>
             {
                 if (view == null)
@@ -206,18 +189,17 @@ namespace Photon.Realtime
                     Debug.LogWarning($"Received RPC \"{methodName}\" for a PhotonView that does not exist anymore.");
                     return;
                 }
-                RpcInvoker.Execute(view, methodName, parameters ?? Array.Empty<object>(), sender, sentTime);
+                RpcInvoker.Execute(view, methodName, parameters ?? Array.Empty<object>(), sender);
             });
         }
 
         /// <summary>Host: serialized data from the view's owner reaches the local client on the next frame; its observed components read it (OnPhotonSerializeView with a reading stream).</summary>
         public static void SendSerialization(PhotonView view, params object[] data)
         {
-            double sentTime = PhotonNetwork.Time;
             Enqueue(Unbound, () =>
             {
                 if (view == null) return;
-                RpcInvoker.Serialize(view, new PhotonStream(false, data ?? Array.Empty<object>()), view.Owner, sentTime);
+                RpcInvoker.Serialize(view, new PhotonStream(false, data ?? Array.Empty<object>()), view.Owner);
             });
         }
 
@@ -226,7 +208,6 @@ namespace Photon.Realtime
         {
             queue.Clear();
             rooms.Clear();
-            buffered.Clear();
             epoch++;
             connectPending = false;
             nextSerializeTime = 0f;
@@ -348,7 +329,7 @@ namespace Photon.Realtime
         }
 
         /// <summary>An RPC for all (via the server) comes back on the next frame.</summary>
-        internal static void EchoRpc(PhotonView view, string methodName, object[] parameters, double sentTime)
+        internal static void EchoRpc(PhotonView view, string methodName, object[] parameters)
         {
             Player sender = PhotonNetwork.LocalPlayer;
             Answer(() =>
@@ -358,21 +339,9 @@ namespace Photon.Realtime
                     Debug.LogWarning($"Received RPC \"{methodName}\" for a PhotonView that does not exist anymore.");
                     return;
                 }
-                RpcInvoker.Execute(view, methodName, parameters, sender, sentTime);
+                RpcInvoker.Execute(view, methodName, parameters, sender);
             });
         }
-
-        internal static void Buffer(SentRpc rpc)
-        {
-            if (!buffered.TryGetValue(rpc.ViewID, out List<SentRpc> list))
-            {
-                list = new List<SentRpc>();
-                buffered[rpc.ViewID] = list;
-            }
-            list.Add(rpc);
-        }
-
-        internal static void RemoveBuffered(int viewId) => buffered.Remove(viewId);
 
         // ---------------- dispatch ----------------
 
@@ -416,12 +385,11 @@ namespace Photon.Realtime
             if (nextSerializeTime - Time.time > interval) nextSerializeTime = Time.time;
             if (Time.time + 1E-05f < nextSerializeTime) return;
             nextSerializeTime = Time.time + interval;
-            double now = PhotonNetwork.Time;
             foreach (PhotonView view in PhotonNetwork.LiveViews())
             {
                 if (!view.isActiveAndEnabled || !view.IsMine) continue;
                 if (view.ObservedComponents == null || view.ObservedComponents.Count == 0) continue;
-                RpcInvoker.Serialize(view, new PhotonStream(true, null), PhotonNetwork.LocalPlayer, now);
+                RpcInvoker.Serialize(view, new PhotonStream(true, null), PhotonNetwork.LocalPlayer);
             }
         }
 

@@ -30,25 +30,17 @@ namespace Photon.Pun
         void OnOwnershipTransferFailed(PhotonView targetView, Player senderOfFailedRequest);
     }
 
-    /// <summary>Who sent an RPC or serialized data, for which view, and when (server time).</summary>
+    /// <summary>Who sent an RPC or serialized data, and for which view.</summary>
     public struct PhotonMessageInfo
     {
         public readonly Player Sender;
         public readonly PhotonView photonView;
-        private readonly double sentServerTime;
 
-        internal PhotonMessageInfo(Player sender, double sentServerTime, PhotonView view)
+        internal PhotonMessageInfo(Player sender, PhotonView view)
         {
             Sender = sender;
             photonView = view;
-            this.sentServerTime = sentServerTime;
         }
-
-        public double SentServerTime => sentServerTime;
-
-        public double timestamp => sentServerTime;
-
-        public override string ToString() => $"[PhotonMessageInfo: Sender='{Sender}' Senttime={SentServerTime}]";
     }
 
     /// <summary>The values an observed component writes (owner) or reads (others) in OnPhotonSerializeView.</summary>
@@ -64,8 +56,6 @@ namespace Photon.Pun
         }
 
         public bool IsWriting { get; }
-
-        public int Count => data.Count;
 
         public void SendNext(object obj)
         {
@@ -138,10 +128,6 @@ namespace Photon.Pun
             }
         }
 
-        /// <summary>The data passed to PhotonNetwork.Instantiate.</summary>
-        [field: NonSerialized]
-        public object[] InstantiationData { get; internal set; }
-
         public static PhotonView Find(int viewID) => PhotonNetwork.FindView(viewID);
 
         private void Awake()
@@ -155,16 +141,14 @@ namespace Photon.Pun
             if (viewId != 0 && ReferenceEquals(PhotonNetwork.FindView(viewId), this))
             {
                 PhotonNetwork.UnregisterView(this, viewId);
-                PhotonServer.RemoveBuffered(viewId);
             }
         }
 
-        internal void SetupInstantiated(int id, Player instantiatedBy, object[] data, GameObject root)
+        internal void SetupInstantiated(int id, Player instantiatedBy, GameObject root)
         {
             ViewID = id;
             owner = instantiatedBy;
             ownerActorNr = instantiatedBy.ActorNumber;
-            InstantiationData = data;
             isInstantiated = true;
             instantiationRoot = root;
         }
@@ -178,29 +162,18 @@ namespace Photon.Pun
         {
             if (!CanSend(methodName)) return;
             object[] args = parameters ?? Array.Empty<object>();
-            double now = PhotonNetwork.Time;
-            SentRpc rpc = new SentRpc(viewId, methodName, args);
             switch (target)
             {
                 case RpcTarget.All:
-                    RpcInvoker.Execute(this, methodName, args, PhotonNetwork.LocalPlayer, now);
-                    break;
                 case RpcTarget.AllBuffered:
-                    PhotonServer.Buffer(rpc);
-                    RpcInvoker.Execute(this, methodName, args, PhotonNetwork.LocalPlayer, now);
+                    RpcInvoker.Execute(this, methodName, args, PhotonNetwork.LocalPlayer);
                     break;
                 case RpcTarget.AllViaServer:
-                    PhotonServer.EchoRpc(this, methodName, args, now);
-                    break;
                 case RpcTarget.AllBufferedViaServer:
-                    PhotonServer.Buffer(rpc);
-                    PhotonServer.EchoRpc(this, methodName, args, now);
-                    break;
-                case RpcTarget.OthersBuffered:
-                    PhotonServer.Buffer(rpc);
+                    PhotonServer.EchoRpc(this, methodName, args);
                     break;
                 case RpcTarget.MasterClient:
-                    if (PhotonNetwork.IsMasterClient) RpcInvoker.Execute(this, methodName, args, PhotonNetwork.LocalPlayer, now);
+                    if (PhotonNetwork.IsMasterClient) RpcInvoker.Execute(this, methodName, args, PhotonNetwork.LocalPlayer);
                     break;
             }
         }
@@ -215,10 +188,9 @@ namespace Photon.Pun
                 return;
             }
             object[] args = parameters ?? Array.Empty<object>();
-            double now = PhotonNetwork.Time;
             if (ReferenceEquals(targetPlayer, PhotonNetwork.LocalPlayer))
             {
-                RpcInvoker.Execute(this, methodName, args, PhotonNetwork.LocalPlayer, now);
+                RpcInvoker.Execute(this, methodName, args, PhotonNetwork.LocalPlayer);
             }
         }
 
@@ -273,14 +245,14 @@ namespace Photon.Pun
             return found;
         }
 
-        internal static void Execute(PhotonView view, string methodName, object[] args, Player sender, double sentTime)
+        internal static void Execute(PhotonView view, string methodName, object[] args, Player sender)
         {
             if (!Object.IsAlive(view))
             {
                 Debug.LogWarning($"Received RPC \"{methodName}\" for a PhotonView that does not exist anymore.");
                 return;
             }
-            PhotonMessageInfo info = new PhotonMessageInfo(sender, sentTime, view);
+            PhotonMessageInfo info = new PhotonMessageInfo(sender, view);
             int found = 0;
             int called = 0;
             foreach (MonoBehaviour mb in view.gameObject.GetComponents<MonoBehaviour>())
@@ -315,10 +287,10 @@ namespace Photon.Pun
             }
         }
 
-        internal static void Serialize(PhotonView view, PhotonStream stream, Player sender, double sentTime)
+        internal static void Serialize(PhotonView view, PhotonStream stream, Player sender)
         {
             if (!Object.IsAlive(view) || view.ObservedComponents == null) return;
-            PhotonMessageInfo info = new PhotonMessageInfo(sender, sentTime, view);
+            PhotonMessageInfo info = new PhotonMessageInfo(sender, view);
             foreach (Component component in view.ObservedComponents.ToArray())
             {
                 if (!(component is IPunObservable observable) || !Object.IsAlive(component)) continue;

@@ -22,9 +22,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The world-space box around the collider.</summary>
-        public Bounds bounds => WorldShape().Bounds;
-
         /// <summary>The point on the collider nearest to the position; the position itself when it is inside.</summary>
         public Vector3 ClosestPoint(Vector3 position) => WorldShape().ClosestPoint(position);
 

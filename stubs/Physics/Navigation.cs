@@ -69,12 +69,11 @@ namespace UnityEngine.AI
         public static bool CalculatePath(Vector3 sourcePosition, Vector3 targetPosition, int areaMask, NavMeshPath path)
         {
             if (path == null) throw new ArgumentNullException(nameof(path));
-            if (!Ground.Below(targetPosition, Ground.SearchAbove, Ground.SearchBelow, null, out Vector3 end))
+            if (!Ground.Below(targetPosition, Ground.SearchAbove, Ground.SearchBelow, null, out _))
             {
                 path.Set(NavMeshPathStatus.PathInvalid);
                 return false;
             }
-            Vector3 start = Ground.Below(sourcePosition, Ground.SearchAbove, Ground.SearchBelow, null, out Vector3 g) ? g : sourcePosition;
             path.Set(NavMeshPathStatus.PathComplete);
             return true;
         }

@@ -38,20 +38,6 @@ namespace UnityEngine
         public float distance => hitDistance;
 
         public Collider collider => hitCollider;
-
-        /// <summary>The Rigidbody the collider is attached to, or null.</summary>
-        public Rigidbody rigidbody => hitCollider != null ? hitCollider.attachedRigidbody : null;
-
-        /// <summary>The transform of the attached Rigidbody, else of the collider.</summary>
-        public Transform transform
-        {
-            get
-            {
-                if (hitCollider == null) return null;
-                Rigidbody rb = hitCollider.attachedRigidbody;
-                return rb != null ? rb.transform : hitCollider.transform;
-            }
-        }
     }
 
     public static class Physics

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Shader, Material and MaterialPropertyBlock: a material keeps its shader and
+// Stand-in for UnityEngine.Shader, Material and MaterialPropertyBlock: a material keeps
 // the colors, floats and texture tiling set on it, addressable by property name or by the id that
 // Shader.PropertyToID gives that name. Nothing is drawn.
 using System;
@@ -53,7 +53,6 @@ namespace UnityEngine
     {
         private const string MainTexture = "_MainTex";
 
-        private Shader shaderRef;
         private Dictionary<int, float> floats = new Dictionary<int, float>();
         private Dictionary<int, Color> colors = new Dictionary<int, Color>();
         private Dictionary<int, Vector2> textureScales = new Dictionary<int, Vector2>();
@@ -61,11 +60,10 @@ namespace UnityEngine
 
         public Material(Shader shader)
         {
-            shaderRef = shader;
             name = "";
         }
 
-        /// <summary>A copy of source: same shader, name and property values.</summary>
+        /// <summary>A copy of source: same name and property values.</summary>
         public Material(Material source)
         {
             if (source is null) throw new ArgumentNullException(nameof(source));
@@ -75,17 +73,10 @@ namespace UnityEngine
 
         private void CopyFrom(Material source)
         {
-            shaderRef = source.shaderRef;
             floats = new Dictionary<int, float>(source.floats);
             colors = new Dictionary<int, Color>(source.colors);
             textureScales = new Dictionary<int, Vector2>(source.textureScales);
             textureOffsets = new Dictionary<int, Vector2>(source.textureOffsets);
-        }
-
-        public Shader shader
-        {
-            get => shaderRef;
-            set => shaderRef = value;
         }
 
         /// <summary>Tiling of "_MainTex" (1, 1 until set).</summary>

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's AudioClip, AudioSource, AudioListener and AudioRolloffMode: a clip is a
-// length, a source keeps its settings and is busy (isPlaying) for the clip's length at its pitch, in
-// game time, while it stays enabled on an active object. No sound is made.
+// length, a source keeps its settings and reports each clip it starts. No sound is made.
 using System;
 
 namespace UnityEngine
@@ -45,9 +44,6 @@ namespace UnityEngine
         private bool sourceLoop;
         private Audio.AudioMixerGroup sourceOutput;
 
-        [NonSerialized] private bool playing;
-        [NonSerialized] private float playEnd;
-
         /// <summary>Host: raised whenever a source starts a clip, so the host can report the game's sounds.</summary>
         public static event Action<AudioSource, AudioClip> Played;
 
@@ -64,7 +60,7 @@ namespace UnityEngine
             set => sourceVolume = Mathf.Clamp01(value);
         }
 
-        /// <summary>Clamped to [-3, 3]; playback lasts clip.length / |pitch| seconds.</summary>
+        /// <summary>Clamped to [-3, 3].</summary>
         public float pitch
         {
             get => sourcePitch;
@@ -116,16 +112,6 @@ namespace UnityEngine
             set => sourceOutput = value;
         }
 
-        /// <summary>True from Play for clip.length / |pitch| seconds of game time (until Stop when looping); false once disabled.</summary>
-        public bool isPlaying
-        {
-            get
-            {
-                if (!isActiveAndEnabled) return false;
-                return playing && (sourceLoop || Time.time < playEnd);
-            }
-        }
-
         public void Play()
         {
             if (!isActiveAndEnabled)
@@ -134,30 +120,12 @@ namespace UnityEngine
                 return;
             }
             if (!IsAlive(sourceClip)) return;
-            playing = true;
-            playEnd = Time.time + Duration(sourceClip);
             Played?.Invoke(this, sourceClip);
-        }
-
-        public void Stop()
-        {
-            playing = false;
-        }
-
-        private float Duration(AudioClip c)
-        {
-            float speed = Mathf.Abs(sourcePitch);
-            return speed < 1E-06f ? float.PositiveInfinity : c.length / speed;
         }
 
         private void OnEnable()
         {
             if (sourcePlayOnAwake && IsAlive(sourceClip)) Play();
-        }
-
-        private void OnDisable()
-        {
-            Stop();
         }
     }
 

@@ -15,10 +15,10 @@ public class Outline : MonoBehaviour
     private float outlineWidth = 2f;
 
     /// <summary>The colour the game gives teammates' outlines.</summary>
-    public Color teamColor = Color.blue;
+    public Color teamColor;
 
     /// <summary>The colour the game gives enemies' outlines.</summary>
-    public Color enemyColor = Color.red;
+    public Color enemyColor;
 
     public Mode OutlineMode
     {

@@ -1,6 +1,5 @@
 // Stand-in for the UGUI Particles asset (Kamgam.UGUIParticles): the game imports the namespace but uses
-// none of its members; this component only gives the host something to place where the scene has UI
-// particles. Nothing is drawn.
+// none of its members; this empty component is here so that the game's `using` compiles.
 using UnityEngine;
 
 namespace Kamgam.UGUIParticles

@@ -59,9 +59,6 @@ namespace UnityEngine
         /// <summary>Stand-ins hook in here: the physics step, after FixedUpdate.</summary>
         public static event Action<float> PhysicsStep;
 
-        /// <summary>Stand-ins hook in here: the scene's objects are about to be destroyed.</summary>
-        public static event Action SceneUnloading;
-
         /// <summary>Host: registers the builder that creates a scene's objects, as the Unity scene holds them.</summary>
         public static void RegisterScene(string name, Action build) => scenes[name] = build;
 
@@ -148,7 +145,6 @@ namespace UnityEngine
             SendToAll(m => m.LateUpdate, "LateUpdate");
             SendGui();
             RunDestroys();
-            Input.EndFrame();
             inFrame = false;
         }
 
@@ -168,8 +164,6 @@ namespace UnityEngine
             objects.Add(go);
             if (loadingDepth > 0 && !go.isAsset) deferred.Add(go);
         }
-
-        internal static void OnCreated(GameObject go) { }
 
         internal static IEnumerable<GameObject> LiveObjects() => objects.Where(g => !g.destroyed && !g.isAsset).ToArray();
 
@@ -621,7 +615,6 @@ namespace UnityEngine
                 Debug.LogError($"Scene '{name}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
                 return;
             }
-            Safe(SceneUnloading);
             foreach (GameObject go in LiveObjects())
             {
                 if (go.transform.parent is null) DestroyNow(go);

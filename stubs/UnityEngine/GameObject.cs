@@ -36,7 +36,6 @@ namespace UnityEngine
             {
                 foreach (Type t in components) AddComponent(t);
             }
-            Engine.OnCreated(this);
         }
 
         internal GameObject(bool forClone)

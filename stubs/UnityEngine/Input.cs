@@ -195,8 +195,6 @@ namespace UnityEngine
             guiEvents.Add(new Event { type = EventType.Repaint });
         }
 
-        internal static void EndFrame() { }
-
         internal static IEnumerable<Event> GuiEvents() => guiEvents.ToArray();
 
         internal static void Reset()

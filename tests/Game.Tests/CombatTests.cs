@@ -30,16 +30,16 @@ public class CombatTests : GameTest
 
     private static Outline OutlineOf(string character) => Host.Find(character + "/Body").GetComponent<Outline>();
 
-    /// <summary>The kill of the bot counted once: the local kill count, the room's "BotDeaths_" count and, after the match, "TotalKills".</summary>
+    /// <summary>The kill of the bot counted once: the room's "BotDeaths_" count and, after the match, "TotalKills" and "BestStrike".</summary>
     private static void AssertKilledOnce(BotHealth bot)
     {
         Engine.Step();
         Assert.Equal(0f, bot.CurrentHealth);
-        Assert.Equal(1, PlayersInfoManager.Instance.Kills);
         Assert.Equal(1, PhotonNetwork.CurrentRoom.CustomProperties["BotDeaths_" + bot.uniqueBotName]);
         Assert.Contains(bot.uniqueBotName, Text("KillLog0Victim"));
         DeathmatchController.Instance.EndMatch();
         Assert.Equal(1, PlayerPrefs.GetInt("TotalKills", 0));
+        Assert.Equal(1, PlayerPrefs.GetInt("BestStrike", 0));
     }
 
     [Fact]

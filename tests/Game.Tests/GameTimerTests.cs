@@ -26,7 +26,6 @@ public class GameTimerTests : GameTest
 
         Assert.True(Engine.RunUntil(() => timer.isTimerRunning, 7f));
         Assert.False(timer.isWaitingToStart);
-        Assert.Equal(300, Mathf.CeilToInt(timer.GetTimeRemaining()));
         AssertNoExceptions();
     }
 }

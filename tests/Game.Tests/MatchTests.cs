@@ -27,7 +27,7 @@ public class MatchTests : GameTest
     {
         GoToLobby();
         Do("click StartGame");
-        Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Floor layout", 2f);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Floor layout", 2f));
         Do("peer join Bob");
         Do("peer set Bob team 1");
         Do("peer set Bob character Nova");
@@ -65,7 +65,7 @@ public class MatchTests : GameTest
         Room room = PhotonServer.OpenRoom("Room_4242", new RoomOptions { MaxPlayers = 8 }, new TypedLobby("KillCount", LobbyType.Default), "Bob");
         PhotonServer.SetRoomProperties(room, new Hashtable { { "StartTime", PhotonNetwork.Time - 60.0 } });
         Do("click JoinKillCountRoom");
-        Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Floor layout", 2f);
+        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Floor layout", 2f));
         Engine.Run(0.5f);
         Assert.StartsWith("MATCH IN PROGRESS", Find<TMP_Text>("GameStatus").text);
         Do("click SelectCharacter3");
@@ -126,7 +126,6 @@ public class MatchTests : GameTest
         Assert.Equal(0f, health.CurrentHealth);
         Assert.Equal("<color=#EC6161>Raptor 1</color>", Find<TMP_Text>("KillLog0Killer").text);
         Assert.Contains("Alice", Find<TMP_Text>("KillLog0Victim").text);
-        Assert.Equal(1, PlayersInfoManager.Instance.Deaths);
 
         // The dead hero does not walk.
         Vector3 deadAt = player.transform.position;
@@ -190,6 +189,10 @@ public class MatchTests : GameTest
         Assert.Equal(1, PlayerPrefs.GetInt("PendingMatchWon"));
         Assert.Equal(CursorLockMode.None, Cursor.lockState);
         Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 5f));
+        // Back from a public match, the player has left the room.
+        Engine.Run(0.2f);
+        Assert.False(PhotonNetwork.InRoom);
+        Assert.True(Host.Find("ChooseRoomOptionPannel").activeSelf);
 
         Do("click BackToMenu");
         Engine.Step();
@@ -214,16 +217,6 @@ public class MatchTests : GameTest
         Assert.True(Host.Find("PrivateWaitingPanel").activeSelf);
         Assert.True(PhotonNetwork.CurrentRoom.IsOpen);
         Assert.Equal("Bob", Find<TMP_Text>("Slot1Name").text);
-    }
-
-    [Fact]
-    public void ReturningFromAPublicMatchLeavesTheRoom()
-    {
-        EnterMatch(2);
-        Assert.True(Engine.RunUntil(() => SceneManager.GetActiveScene().name == "Lobby", 330f));
-        Engine.Run(0.2f);
-        Assert.False(PhotonNetwork.InRoom);
-        Assert.True(Host.Find("ChooseRoomOptionPannel").activeSelf);
     }
 
     [Fact]

@@ -85,6 +85,7 @@ public class MenuTests : GameTest
         Assert.False(Host.Find("ConnexionLostPanel").activeSelf);
         Do("drop");
         Assert.True(Host.Find("ConnexionLostPanel").activeSelf);
+        Assert.Equal("Connection failed:\nServerTimeout", Find<TMP_Text>("ErrorText").text);
     }
 
     [Fact]
@@ -155,16 +156,6 @@ public class MenuTests : GameTest
         Assert.StartsWith("Connection timed out.", Find<TMP_Text>("ErrorText").text);
         Assert.True(Find<UnityEngine.UI.Button>("StartGame").interactable);
         Assert.False(Host.Find("Loading").activeSelf);
-    }
-
-    [Fact]
-    public void AnotherDisconnectShowsItsCause()
-    {
-        Launch();
-        PhotonNetwork.ConnectUsingSettings();
-        Engine.Run(0.5f);
-        Do("drop");
-        Assert.Equal("Connection failed:\nServerTimeout", Find<TMP_Text>("ErrorText").text);
     }
 
     [Fact]

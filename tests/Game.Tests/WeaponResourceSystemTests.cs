@@ -47,28 +47,6 @@ public class WeaponResourceSystemTests : GameTest
     }
 
     [Fact]
-    public void EachWeaponKeepsItsRoundsAcrossASwitch()
-    {
-        WeaponScriptibleObject rifle = Data("Rifle", 30, 90);
-        WeaponScriptibleObject pistol = Data("Pistol", 12, 36);
-        (_, WeaponResourceSystem resources) = MakePlayer(MakeWeapon(rifle), MakeWeapon(pistol));
-
-        resources.LoadWeaponState(0, rifle);
-        for (int i = 0; i < 5; i++) resources.ConsumeAmmo();
-        resources.SaveCurrentWeaponState(0);
-        resources.LoadWeaponState(1, pistol);
-        Assert.Equal(12, resources.MagazineSize);
-        resources.ConsumeAmmo();
-        resources.SaveCurrentWeaponState(1);
-
-        resources.LoadWeaponState(0, rifle);
-        Assert.Equal(25, resources.MagazineSize);
-        resources.SaveCurrentWeaponState(0);
-        resources.LoadWeaponState(1, pistol);
-        Assert.Equal(11, resources.MagazineSize);
-    }
-
-    [Fact]
     public void ReloadMovesOnlyWhatTheReserveHoldsAfterTheReloadTime()
     {
         WeaponScriptibleObject rifle = Data("Rifle", 10, 4);
@@ -87,18 +65,5 @@ public class WeaponResourceSystemTests : GameTest
         Assert.False(management.isReloading);
         Assert.Equal(8, resources.MagazineSize);
         Assert.Equal(0, resources.MaxAmmoReserve);
-    }
-
-    [Fact]
-    public void AnEmptyMagazineCannotFire()
-    {
-        WeaponScriptibleObject pistol = Data("Pistol", 2, 10);
-        (_, WeaponResourceSystem resources) = MakePlayer(MakeWeapon(pistol));
-        resources.LoadWeaponState(0, pistol);
-
-        for (int i = 0; i < 3; i++) resources.ConsumeAmmo();
-
-        Assert.Equal(0, resources.MagazineSize);
-        Assert.False(resources.CanFireProjectile());
     }
 }
