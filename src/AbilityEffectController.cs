@@ -17,7 +17,7 @@ public class AbilityEffectController : MonoBehaviour
 
     private Material uiMaterial;
 
-    private void Start()
+    private void Awake()
     {
         if (targetImage == null)
         {
@@ -35,7 +35,7 @@ public class AbilityEffectController : MonoBehaviour
 
     public void SetEffect(EffectMode mode)
     {
-        // With no material on the Image at Start, no copy exists and every setter here is a no-op.
+        // With no material on the Image at Awake, no copy exists and every setter here is a no-op.
         if (uiMaterial == null) return;
         // The shader reads the enum's integer value, so the numbers 0 to 4 must stay in step with
         // it.

@@ -35,6 +35,10 @@ public class AttackManager : MonoBehaviour
     [SerializeField]
     private LayerMask aimCalculationLayers;
 
+    [Tooltip("How far from this copy's fire point a shot may start, and how far back in seconds it may be rewound")]
+    [SerializeField] private float maxFireOriginOffset = 3f;
+    [SerializeField] private float maxRewindTime = 1f;
+
     private int cachedWeaponIndex = -1; // 마지막으로 캐시된 무기 인덱스
     private Transform firePoint; // 현재 사용 중인 발사 지점
     private Weapon currentWeapon; // 현재 무기 스크립트 참조
@@ -693,9 +697,12 @@ public class AttackManager : MonoBehaviour
     [PunRPC]
     private void Server_ValidateShot(Vector3 firePointPosition, Vector3 aimDirection, double fireTimestamp, PhotonMessageInfo info)
     {
-        // --- Store the timestamp ---
-        double clientFireTime = fireTimestamp;
+        // --- Store the timestamp, no later than now and no earlier than maxRewindTime ago ---
+        double clientFireTime = Math.Max(PhotonNetwork.Time - maxRewindTime, Math.Min(fireTimestamp, PhotonNetwork.Time));
         // --------------------------
+
+        // A shot that starts far from where this copy of the shooter holds its gun is refused.
+        if (firePoint == null || Vector3.Distance(firePointPosition, firePoint.position) > maxFireOriginOffset) return;
 
         var allPlayers = PlayerHistory.AllPlayers.ToArray();
         Dictionary<PlayerHistory, Vector3> originalPositions = new Dictionary<PlayerHistory, Vector3>();

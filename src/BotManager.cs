@@ -215,10 +215,11 @@ public class BotManager : MonoBehaviourPunCallbacks
         bool isGameActive = DeathmatchController.Instance != null && !DeathmatchController.Instance.gameEnded;
 
         // Make sure conditions haven't changed while waiting before re-spawning
-        if (botsEnabled && isGameActive)
+        if (botsEnabled && isGameActive && tracker.activeInstance == null)
         {
-            // Runs only if bots are still enabled and the match is still running, so bots are not
-            // revived after a leave or game end.
+            // Runs only if bots are still enabled, the match is still running and the slot is
+            // still empty (a player who joined and left meanwhile has filled it again), so bots
+            // are not revived after a leave or game end, nor doubled.
             SpawnBot(tracker);
         }
 

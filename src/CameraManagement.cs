@@ -53,6 +53,9 @@ public class CameraManagement : MonoBehaviourPunCallbacks
             var sources = new WeightedTransformArray(1);
             sources[0] = new WeightedTransform(cube, 1f);
             aimConstraint.data.sourceObjects = sources;
+            // Sources changed at runtime are bound only when the rig is rebuilt.
+            RigBuilder rigBuilder = aimConstraint.GetComponentInParent<RigBuilder>();
+            if (rigBuilder != null) rigBuilder.Build();
         }
         
         SetCubeInitialPosition();

@@ -600,10 +600,17 @@ public class CharacterSelectionUI : MonoBehaviourPunCallbacks
         characterSelected = false;
         mySelectedIndex = -1;
         isReady = false;
+        // A fade still running would later show the name and VFX of the dropped hero.
+        if (currentFadeCoroutine != null) StopCoroutine(currentFadeCoroutine);
 
         if (startButton != null)
         {
             startButton.interactable = false;
+            ColorBlock colors = startButton.colors;
+            colors.normalColor = Color.white;
+            colors.selectedColor = Color.white;
+            colors.highlightedColor = new Color(0.9f, 0.9f, 0.9f, 1f);
+            startButton.colors = colors;
         }
 
         if (startButtonText != null) startButtonText.text = "READY";
@@ -621,6 +628,11 @@ public class CharacterSelectionUI : MonoBehaviourPunCallbacks
         if (currentImageIndex != -1 && worldImages[currentImageIndex] != null)
         {
             worldImages[currentImageIndex].gameObject.SetActive(false);
+        }
+
+        if (currentImageIndex != -1 && characterVFX != null && currentImageIndex < characterVFX.Length && characterVFX[currentImageIndex] != null)
+        {
+            characterVFX[currentImageIndex].SetActive(false);
         }
 
         if (NameAnimation != null) NameAnimation.SetBool("Active", false);

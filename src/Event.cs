@@ -8,9 +8,9 @@ public class Event : ScriptableObject
 
     public void Occured(bool value)
     {
-        // An index loop over the live list; a listener that unregisters during dispatch can shift
-        // the list and cause the next listener to be skipped.
-        for(int i = 0; i < listeners.Count; i++)
+        // Walks the live list from the end, so a listener that unregisters during dispatch shifts
+        // only the listeners already called.
+        for(int i = listeners.Count - 1; i >= 0; i--)
         {
             listeners[i].OnEventOccurs(this, value);
         }

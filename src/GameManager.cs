@@ -199,10 +199,12 @@ public class GameManager : MonoBehaviourPunCallbacks
     }
 
     /// <summary>
-    /// Pushes the cached name, which only Start fills from saved data.
+    /// Reads the name typed in the name field, saves it and pushes it as the nickname.
     /// </summary>
     public void UpdateName()
     {
+        playerName = playername.text;
+        PlayerPrefs.SetString("PlayerName", playerName);
         PhotonNetwork.LocalPlayer.NickName = playerName;
     }
 }

@@ -757,11 +757,12 @@ public class PlayerThrowing : MonoBehaviour
     }
 
     /// <summary>
-    /// Disabling the object refills the grenade count from playerInfo.
+    /// Disabling the object refills the grenade count from playerInfo, and the owner's display shows it.
     /// </summary>
     private void OnDisable()
     {
         Capasity = playerInfo.grenade;
+        if (ammoDisplay != null) ammoDisplay.UpdateGranade(Capasity);
     }
 
     [PunRPC]

@@ -202,7 +202,9 @@ public class WeaponManagement : MonoBehaviour
     [PunRPC]
     private void RPC_ChangeWeapon(int previousWeaponIndex, int newWeaponIndex)
     {
-        StartCoroutine(ChangeWeaponCoroutine(previousWeaponIndex, newWeaponIndex));
+        // This copy puts away the weapon it shows: a late joiner replays only the last buffered
+        // switch, whose previous weapon may not be the one it shows.
+        StartCoroutine(ChangeWeaponCoroutine(currentWeaponIndex, newWeaponIndex));
     }
     /// <summary>
     /// Runs on every client. OnChangeWeapon stays true until the very end, which blocks new

@@ -16,7 +16,7 @@ private Camera mainCamera;
     // Update is called once per frame
     void Update()
     {
-        // LookAt points the forward axis at the camera.
-        transform.LookAt(mainCamera.transform);
+        // The forward axis points away from the camera, so the canvas's readable side faces it.
+        transform.rotation = Quaternion.LookRotation(transform.position - mainCamera.transform.position);
     }
 }

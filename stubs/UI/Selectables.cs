@@ -177,8 +177,9 @@ namespace UnityEngine.UI
         }
     }
 
-    /// <summary>GameManager only holds a reference to one; nothing reads or types into it.</summary>
+    /// <summary>A legacy input field: GameManager.UpdateName reads what was typed.</summary>
     public class InputField : Selectable
     {
+        public string text { get; set; } = "";
     }
 }

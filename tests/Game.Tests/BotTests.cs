@@ -98,6 +98,16 @@ public class BotTests : GameTest
         }
         Engine.Run(1.6f);
         Assert.All(Enumerable.Range(0, 3), i => Assert.False(Host.Find("BotSpawnEffect" + i).activeSelf));
+
+        // A bot whose respawn is pending while a player joins and leaves comes back once, not twice.
+        BotHealth raptor = Bots().Single(b => b.uniqueBotName == "Raptor 1");
+        raptor.TakeDamage(1000f, "Rifle");
+        Assert.True(Engine.RunUntil(() => raptor == null, 6f));
+        Engine.Run(1f);
+        Do("peer join Bob");
+        Do("peer leave Bob");
+        Engine.Run(4f);
+        Assert.Equal(new[] { "Raptor 1", "Viper 2" }, Bots().Select(b => b.uniqueBotName).OrderBy(n => n));
         AssertNoExceptions();
     }
 

@@ -504,4 +504,21 @@ public class CombatTests : GameTest
         Assert.True(Engine.RunUntil(() => !attack.StopShooting, 2f));
         AssertNoExceptions();
     }
+
+    [Fact]
+    public void AListenerThatSwitchesItselfOffDoesNotKeepTheNextFromTheEvent()
+    {
+        Event evt = ScriptableObject.CreateInstance<Event>();
+        GameObject[] listeners = { new GameObject("First"), new GameObject("Second") };
+        foreach (GameObject listener in listeners)
+        {
+            listener.SetActive(false);
+            SpecificEventResponse response = new SpecificEventResponse { Event = evt, ResponseOnTrue = new UnityEngine.Events.UnityEvent() };
+            response.ResponseOnTrue.AddPersistentListener(listener, "SetActive", false);
+            listener.AddComponent<EventListener>().eventResponses = new List<SpecificEventResponse> { response };
+            listener.SetActive(true);
+        }
+        evt.Occured(true);
+        Assert.All(listeners, listener => Assert.False(listener.activeSelf));
+    }
 }

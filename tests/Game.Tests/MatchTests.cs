@@ -36,6 +36,14 @@ public class MatchTests : GameTest
         Assert.False(Find<UnityEngine.UI.Button>("SelectCharacter0").interactable);
         Assert.Equal("Bob", Find<TMP_Text>("NovaPlayer").text);
 
+        // A teammate taking the hero picked but not readied drops the pick, and its VFX with it.
+        Do("click SelectCharacter2");
+        Engine.Run(0.6f);
+        Assert.True(Host.Find("TerraVFX").activeSelf);
+        Do("peer set Bob character Terra");
+        Engine.Run(0.3f);
+        Assert.False(Host.Find("TerraVFX").activeSelf);
+
         Do("click SelectCharacter1");
         Engine.Run(0.6f);
         Assert.Equal("ASH", Find<TMP_Text>("CharacterName").text);
@@ -255,6 +263,6 @@ public class MatchTests : GameTest
         Transform camera = Camera.main.transform;
         Assert.True(Quaternion.Angle(camera.rotation, Host.Find("VictoryBanner").transform.rotation) < 0.1f);
         Transform sign = Host.Find("ArenaSign").transform;
-        Assert.True(Vector3.Angle(sign.forward, camera.position - sign.position) < 0.1f);
+        Assert.True(Vector3.Angle(sign.forward, sign.position - camera.position) < 0.1f);
     }
 }
