@@ -1240,6 +1240,16 @@ public class Abilities : MonoBehaviour
             Debug.LogError("Abilities script requires a PhotonView component! Initialization failed.", this);
         }
     }
+
+    void OnDestroy()
+    {
+        // A field still placed in the world is unparented, so it does not go with the player.
+        if (IsElectricFieldAbilityActive && electricFieldEffect != null) Destroy(electricFieldEffect);
+
+        // The copies handed out by renderer.materials belong to this character.
+        foreach (Material mat in allDissolveMaterials) Destroy(mat);
+        foreach (Material mat in allGostMaterials) Destroy(mat);
+    }
     IEnumerator Start()
     {
         // A missing PhotonView was already logged in Awake; stopping here keeps every later use of
@@ -1273,13 +1283,14 @@ public class Abilities : MonoBehaviour
 
             Debug.Log("Setting ability icon in UI");
 
-            displayUI.UpdateAbility(playerInfo.abilityIcon);
+            if (displayUI != null) displayUI.UpdateAbility(playerInfo.abilityIcon);
 
             abilityEffectController = FindObjectOfType<AbilityEffectController>();
 
             if (abilityEffectController == null)
             {
                 Debug.LogError("AbilityEffectController component not found on player!", this);
+                yield break;
             }
 
             switch (playerInfo.charachterName)

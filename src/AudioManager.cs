@@ -114,9 +114,8 @@ public class AudioManager : MonoBehaviour
             source.gameObject.SetActive(true);
             source.Play();
 
-            // The source is freed after clip length in seconds; pitch changes the actual playback
-            // time, so it may be cut or idle slightly.
-            StartCoroutine(DisableSourceAfterTime(source, clip.length));
+            // The source is freed once the clip has played at its pitch: a lower pitch plays longer.
+            StartCoroutine(DisableSourceAfterTime(source, clip.length / source.pitch));
         }
     }
 

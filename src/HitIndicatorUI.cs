@@ -172,8 +172,9 @@ public class HitIndicatorUI : MonoBehaviour
         }
 
         indicatorContainer.SetActive(false);
-        // This only drops null handles; finished coroutines stay in the list until destroy.
-        activeCoroutines.RemoveAll(c => c == null);
+        // Each indicator that ends drops one handle, so the list holds as many handles as
+        // indicators still showing.
+        if (activeCoroutines.Count > 0) activeCoroutines.RemoveAt(0);
     }
     #endregion
 
@@ -189,6 +190,12 @@ public class HitIndicatorUI : MonoBehaviour
         }
 
         activeCoroutines.Clear();
+
+        // The containers are siblings of this object, so they do not go with it.
+        foreach (GameObject indicatorContainer in indicatorPool)
+        {
+            if (indicatorContainer != null) Destroy(indicatorContainer);
+        }
     }
     #endregion
 }

@@ -388,7 +388,7 @@ public class PlayerHealth : MonoBehaviourPunCallbacks, IPunObservable
                 if (attackerPosition != Vector3.zero)
                 {
                     Vector3 directionToAttacker = (attackerPosition - transform.position).normalized;
-                    hitFromBehind = Vector3.Dot(transform.forward, directionToAttacker) > 0.6f;
+                    hitFromBehind = Vector3.Dot(transform.forward, directionToAttacker) < -0.6f;
                 }
 
                 if (hitFromBehind)

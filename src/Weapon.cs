@@ -220,7 +220,7 @@ public class Weapon : MonoBehaviour, IWeapon
         // and IsReloading stays true, which keeps a dead player from firing.
         if (playerHealth != null && playerHealth.CurrentHealth <= 0f)
         {
-            rig1.weight = 0f;
+            if (rig1 != null) rig1.weight = 0f;
             yield break;
         }
 
