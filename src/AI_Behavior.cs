@@ -627,9 +627,9 @@ public class AI_Behavior : MonoBehaviour
             isAtCover = false;
             // This fallback uses full 3D distance, not the horizontal distance used elsewhere, so
             // a height gap makes the target seem further away.
-            float horizontalDistance = Vector3.Distance(transform.position, targetPlayer.position);
-            DetermineStance(horizontalDistance, CheckLineOfSight());
-            HandleCombatMovement(horizontalDistance);
+            float distance = Vector3.Distance(transform.position, targetPlayer.position);
+            DetermineStance(distance, CheckLineOfSight());
+            HandleCombatMovement(distance);
         }
     }
 
@@ -1184,9 +1184,9 @@ public class AI_Behavior : MonoBehaviour
 
                     // Fast spastic strafing direction switch
                     if (Random.value > 0.9f) flankDirection *= -1;
-                    Vector3 toPlayer = (transform.position - targetPlayer.position).normalized;
-                    toPlayer.y = 0f;
-                    Vector3 offsetDir = Quaternion.Euler(0f, 60f * flankDirection, 0f) * toPlayer;
+                    Vector3 fromPlayer = (transform.position - targetPlayer.position).normalized;
+                    fromPlayer.y = 0f;
+                    Vector3 offsetDir = Quaternion.Euler(0f, 60f * flankDirection, 0f) * fromPlayer;
 
                     NavMeshHit hit;
                     if (NavMesh.SamplePosition(targetPlayer.position + (offsetDir * combatStandoffDistance), out hit, 4f, NavMesh.AllAreas))
@@ -1324,10 +1324,10 @@ public class AI_Behavior : MonoBehaviour
                 // Anchor / Spacing: sidestep at a flank angle to prevent standing directly next to each other!
                 if (Random.value > 0.65f) flankDirection *= -1;
                 
-                Vector3 toPlayer = (transform.position - targetPlayer.position).normalized;
-                toPlayer.y = 0f;
+                Vector3 fromPlayer = (transform.position - targetPlayer.position).normalized;
+                fromPlayer.y = 0f;
                 float targetFlankAngle = (dist < combatStandoffDistance * 0.7f) ? 30f : 70f;
-                Vector3 offsetDir = Quaternion.Euler(0f, targetFlankAngle * flankDirection, 0f) * toPlayer;
+                Vector3 offsetDir = Quaternion.Euler(0f, targetFlankAngle * flankDirection, 0f) * fromPlayer;
 
                 NavMeshHit hit;
                 if (NavMesh.SamplePosition(transform.position + (offsetDir * 4f), out hit, 3f, NavMesh.AllAreas))
@@ -1337,17 +1337,17 @@ public class AI_Behavior : MonoBehaviour
                 else
                 {
                     flankDirection *= -1;
-                    offsetDir = Quaternion.Euler(0f, targetFlankAngle * flankDirection, 0f) * toPlayer;
-                    NavMeshHit hit2;
-                    if (NavMesh.SamplePosition(transform.position + (offsetDir * 4f), out hit2, 3f, NavMesh.AllAreas))
+                    offsetDir = Quaternion.Euler(0f, targetFlankAngle * flankDirection, 0f) * fromPlayer;
+                    NavMeshHit oppositeHit;
+                    if (NavMesh.SamplePosition(transform.position + (offsetDir * 4f), out oppositeHit, 3f, NavMesh.AllAreas))
                     {
-                        agent.SetDestination(hit2.position);
+                        agent.SetDestination(oppositeHit.position);
                     }
                     else
                     {
                         // If both flank sides are off the NavMesh, the bot steps 3 units straight
                         // back from the player without sampling.
-                        agent.SetDestination(transform.position + (toPlayer * 3f));
+                        agent.SetDestination(transform.position + (fromPlayer * 3f));
                     }
                 }
                 nextPositionUpdate = Time.time + Random.Range(0.4f, 0.8f);
