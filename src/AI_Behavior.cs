@@ -132,7 +132,7 @@ public class AI_Behavior : MonoBehaviour
     [Tooltip("Multiplier for detection and shooting range when the bot is shot and rushing.")]
     public float aggressiveRangeMultiplier = 5f;
 
-    // AI v3: Maneuvering Settings
+    // Maneuvering Settings
     [Header("Maneuver Settings")]
     [Tooltip("How far left/right the bot sidesteps during a zigzag rush.")]
     public float rushZigzagAmplitude = 5f;
@@ -1057,7 +1057,7 @@ public class AI_Behavior : MonoBehaviour
 
     void PerformRaycastAvoidance()
     {
-        // Nothing calls this method in the code shown.
+        // Nothing calls this method.
         if (agent.isStopped || !agent.hasPath) return;
 
         Vector3 moveDir = agent.desiredVelocity.normalized;
