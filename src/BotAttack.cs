@@ -126,8 +126,7 @@ public class BotAttack : MonoBehaviour
         TriggerMuzzleFlash();
 
         // Play shoot sound
-        BotSoundManager soundMgr = GetComponent<BotSoundManager>();
-        soundMgr?.PlayShootSound();
+        GetComponent<BotSoundManager>()?.PlayShootSound();
 
         GameObject bulletObj = BotBulletPool.Instance?.GetBullet(bulletPrefab);
 

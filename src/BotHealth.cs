@@ -74,8 +74,7 @@ public class BotHealth : MonoBehaviour
         GetComponent<OutlineManager>()?.ShowOutlineOnHit();
 
         // Play taking damage sound
-        BotSoundManager damageSoundMgr = GetComponent<BotSoundManager>();
-        damageSoundMgr?.PlayTakeDamageSound();
+        GetComponent<BotSoundManager>()?.PlayTakeDamageSound();
 
         // Immediate awareness: if we got shot, alert the AI to run/scan towards the player
         if (aiBehavior != null)
@@ -153,8 +152,7 @@ public class BotHealth : MonoBehaviour
         isDead = true;
 
         // Play death sound
-        BotSoundManager deathSoundMgr = GetComponent<BotSoundManager>();
-        deathSoundMgr?.PlayDeathSound();
+        GetComponent<BotSoundManager>()?.PlayDeathSound();
 
         // Unfreeze animations in case the bot was stunned
         if (animator != null) animator.speed = 1f;
