@@ -204,8 +204,8 @@ public class Throwable : MonoBehaviour
                         string botName = !string.IsNullOrEmpty(botHealth.uniqueBotName) ? botHealth.uniqueBotName : "Bot";
                         // Each further bot waits 0.15 s more, e.g. the third bot killed broadcasts
                         // after 0.3 s, spacing out kill sounds.
-                        float kDelay = damagedBots.Count * 0.15f;
-                        StartCoroutine(DelayKillBroadcast(throwerManagerView, botName, pv.Owner.ActorNumber, kDelay));
+                        float killDelay = damagedBots.Count * 0.15f;
+                        StartCoroutine(DelayKillBroadcast(throwerManagerView, botName, pv.Owner.ActorNumber, killDelay));
                     }
                     damagedBots.Add(botHealth);
                 }
