@@ -124,12 +124,12 @@ public class HitIndicatorUI : MonoBehaviour
     #region Private Methods
     private GameObject GetAvailableIndicator()
     {
-        foreach (GameObject indicator in indicatorPool)
+        foreach (GameObject indicatorContainer in indicatorPool)
         {
             // activeInHierarchy also counts as busy when a parent is inactive.
-            if (!indicator.activeInHierarchy)
+            if (!indicatorContainer.activeInHierarchy)
             {
-                return indicator;
+                return indicatorContainer;
             }
         }
 
@@ -139,10 +139,10 @@ public class HitIndicatorUI : MonoBehaviour
     private IEnumerator ManageIndicator(GameObject indicatorContainer, Transform attackerTransform)
     {
         indicatorContainer.SetActive(true);
-        GameObject indicatorToRotate = indicatorContainer.transform.GetChild(0).gameObject;
-        indicatorToRotate.SetActive(true);
+        GameObject childIndicator = indicatorContainer.transform.GetChild(0).gameObject;
+        childIndicator.SetActive(true);
 
-        Debug.Log($"Indicator active: {indicatorContainer.activeInHierarchy}, Child active: {indicatorToRotate.activeInHierarchy}");
+        Debug.Log($"Indicator active: {indicatorContainer.activeInHierarchy}, Child active: {childIndicator.activeInHierarchy}");
 
         float timer = 0f;
 
