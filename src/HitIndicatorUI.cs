@@ -116,8 +116,7 @@ public class HitIndicatorUI : MonoBehaviour
             Debug.LogWarning("No Animator found in indicator!");
         }
 
-        Coroutine coroutine = StartCoroutine(ManageIndicator(pooledIndicator, attackerTransform));
-        activeCoroutines.Add(coroutine);
+        activeCoroutines.Add(StartCoroutine(ManageIndicator(pooledIndicator, attackerTransform)));
     }
     #endregion
 
