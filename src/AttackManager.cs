@@ -13,7 +13,7 @@ public class AttackManager : MonoBehaviour
 
     [SerializeField]
     private WeaponManagement weaponManagement; // 무기 관리 클래스 참조
-    private WeaponResourceSystem resourceSystem; // 새 자원 시스템 참조
+    private WeaponResourceSystem resourceSystem; // 자원 시스템 참조
 
     [SerializeField]
     private DisplayUI ammoDisplay; // UI로 표시할 무기 관리 클래스 참조
@@ -361,9 +361,9 @@ public class AttackManager : MonoBehaviour
 
     void Shooting()
     {
-        // --- 방어적 체크 추가 ---
+        // --- 방어적 체크 ---
         if (photonView == null || !photonView.IsMine) return; // 소유권 없으면 실행 안 함
-        // --- 죽음 체크 추가 ---
+        // --- 죽음 체크 ---
         if (this.PlayerHealth != null && this.PlayerHealth.CurrentHealth <= 0)
         {
             if (isCurrentlyFiringBeam) // 혹시 빔 쏘다가 죽으면 발사 강제 중지
@@ -375,7 +375,7 @@ public class AttackManager : MonoBehaviour
             }
             return; // 죽었으면 발사 입력 및 로직 처리 중단
         }
-        // --- 체크 추가 끝 ---
+        // --- 체크 끝 ---
 
         // 1) 필수 컴포넌트 확인
         if (weaponManagement == null) return;
@@ -551,7 +551,7 @@ public class AttackManager : MonoBehaviour
     private void ShowShotEffects(Vector3 aimDirection)
     {
         // Projectiles (like Revolver) don't have continuous beam visuals managed here
-        if (weaponData == null || firePoint == null) return; // Add null check
+        if (weaponData == null || firePoint == null) return;
 
         // --- Projectile-specific effects ---
         if (weaponData.isProjectile)
@@ -833,7 +833,7 @@ public class AttackManager : MonoBehaviour
         {
             HitMarkerUI.Instance.ShowKillMarker();
         }
-        if (PlayersInfoManager.Instance != null) // Add Null Check
+        if (PlayersInfoManager.Instance != null)
         {
             PlayersInfoManager.Instance.AddKill();
         }
