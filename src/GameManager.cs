@@ -3,7 +3,7 @@ using Photon.Realtime;
 using ExitGames.Client.Photon;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using TMPro; // Added this so we can use TextMeshPro
+using TMPro;
 using System.Collections;
 
 public class GameManager : MonoBehaviourPunCallbacks
