@@ -297,7 +297,7 @@ public class MenuSetting : MonoBehaviour
                 {
                     // KeyCode.Mouse0 is 323 and the later mouse buttons follow in order, so button
                     // 1 maps to 324, which is Mouse1.
-                    KeyCode mouseKey = (KeyCode)(323 + e.button);
+                    KeyCode mouseKey = KeyCode.Mouse0 + e.button;
                     AssignNewKey(mouseKey);
                 }
             }
