@@ -423,9 +423,9 @@ public class PlayerHealth : MonoBehaviourPunCallbacks, IPunObservable
     }
 
 
-    public void TheShieldUI(bool b)
+    public void TheShieldUI(bool show)
     {
-       shieldUI.SetActive(b);
+       shieldUI.SetActive(show);
     }
 
     [PunRPC]

@@ -233,10 +233,10 @@ public class PlayerSoundManager : MonoBehaviour
         AudioClip clipToPlay = clips[Random.Range(0, clips.Count)];
         // This value fills the minDist parameter of PlaySound, so every sound here uses a 1 m
         // minimum distance; pitch is randomised inside PlaySound.
-        float pitchVariance = 1.0f;
+        float minDistance = 1.0f;
         
         // Use the AudioManager pool
         // We pass the 3D position and the maxDistance
-        AudioManager.Instance.PlaySound(clipToPlay, transform.position, volume, pitchVariance, maxDistance);
+        AudioManager.Instance.PlaySound(clipToPlay, transform.position, volume, minDistance, maxDistance);
     }
 }
