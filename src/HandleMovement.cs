@@ -157,8 +157,7 @@ public class HandleMovement : ControlleMovement
         // 2. IMPORTANT: If this is a remote player, do NOT smooth the weight.
         if (!photonView.IsMine)
         {
-            float targetValue = isCrouching ? 1f : 0f;
-            animator.SetLayerWeight(1, targetValue);
+            animator.SetLayerWeight(1, isCrouching ? 1f : 0f);
             return;
         }
 

@@ -121,7 +121,7 @@ public class PlayerUIController : MonoBehaviourPunCallbacks
             }
             else if (botHealth != null)
             {
-                currentHealth = (float)botHealth.CurrentHealth;
+                currentHealth = botHealth.CurrentHealth;
                 maxHealth = botHealth.maxHealth;
             }
 
@@ -151,8 +151,7 @@ public class PlayerUIController : MonoBehaviourPunCallbacks
         {
             // Scale grows linearly with distance to cancel perspective shrink. An initial scale of
             // 1 at distance 20 with scaleFactor 0.1 becomes 2.
-            Vector3 scaledScale = initialContainerScale * distance * scaleFactor;
-            uiContainer.transform.localScale = scaledScale;
+            uiContainer.transform.localScale = initialContainerScale * distance * scaleFactor;
         }
 
         // Scale all additional objects in the list.
@@ -161,8 +160,7 @@ public class PlayerUIController : MonoBehaviourPunCallbacks
             Transform t = additionalTransformsToScale[i];
             if (t != null && t.gameObject.activeInHierarchy)
             {
-                Vector3 scaledScale = initialAdditionalScales[i] * distance * scaleFactor;
-                t.localScale = scaledScale;
+                t.localScale = initialAdditionalScales[i] * distance * scaleFactor;
             }
         }
     }
