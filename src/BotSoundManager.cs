@@ -94,8 +94,8 @@ public class BotSoundManager : MonoBehaviour
         // Random.Range with integer arguments excludes the upper bound, so the index stays within
         // the list.
         AudioClip clip = clips[Random.Range(0, clips.Count)];
-        float pitch = 1f;
+        float minDistance = 1f;
 
-        AudioManager.Instance.PlaySound(clip, transform.position, volume, pitch, maxDistance);
+        AudioManager.Instance.PlaySound(clip, transform.position, volume, minDistance, maxDistance);
     }
 }
