@@ -107,8 +107,7 @@ public class AudioManager : MonoBehaviour
 
             // Volume is scaled down by up to 15% and pitch varied by ±10% so repeated clips sound
             // less identical.
-            float randomBonus = Random.Range(0.85f, 1.0f);
-            source.volume = volume * randomBonus;
+            source.volume = volume * Random.Range(0.85f, 1.0f);
             source.clip = clip;
             source.pitch = Random.Range(0.9f, 1.1f);
             source.gameObject.SetActive(true);

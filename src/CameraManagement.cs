@@ -75,8 +75,7 @@ public class CameraManagement : MonoBehaviourPunCallbacks
         // The z value is distance from the camera in world units, so the aim point sits
         // depthFromCamera units ahead of the crosshair.
         Vector3 screenCenter = new Vector3(Screen.width / 2f, Screen.height / 2f, depthFromCamera);
-        Vector3 targetWorldPosition = mainCamera.ScreenToWorldPoint(screenCenter);
-        cube.position = targetWorldPosition;
+        cube.position = mainCamera.ScreenToWorldPoint(screenCenter);
     }
 
     private void SetCubeInitialPosition()
