@@ -353,8 +353,8 @@ public class AttackManager : MonoBehaviour
         {
             // Pass ammo info from ResourceSystem using correct properties
             int reserveMax = (weaponData != null) ? weaponData.maxAmmoReserve : 100; // 예비 탄약 최대치 (WeaponData에서 가져옴)
-            int magCurrent = (resourceSystem != null) ? resourceSystem.MagazineSize : 0;   // ResourceSystem에서 가져옴
-            int reserveCurrent = (resourceSystem != null) ? resourceSystem.MaxAmmoReserve : 0; // ResourceSystem에서 가져옴
+            int magCurrent = (resourceSystem != null) ? resourceSystem.MagazineAmmo : 0;   // ResourceSystem에서 가져옴
+            int reserveCurrent = (resourceSystem != null) ? resourceSystem.ReserveAmmo : 0; // ResourceSystem에서 가져옴
             ammoDisplay.UpdateAmmo(magCurrent, reserveCurrent, reserveMax, isBeamWeaponActive, WeaponIcon, beamEnergy);
         }
     }
@@ -409,7 +409,7 @@ public class AttackManager : MonoBehaviour
             if (resourceSystem != null && !resourceSystem.CanFireProjectile())
             {
                 // 예비 탄약이 남아 있으면 자동 장전
-                if (resourceSystem.AutoReload && resourceSystem.MaxAmmoReserve > 0)
+                if (resourceSystem.AutoReload && resourceSystem.ReserveAmmo > 0)
                 {
                     AttemptReload();
                 }

@@ -4,7 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Keeps the rounds of every carried weapon. The current weapon's rounds are loaded into
-/// MagazineSize and MaxAmmoReserve, and saved back by index when AttackManager switches away.
+/// MagazineAmmo and ReserveAmmo, and saved back by index when AttackManager switches away.
 /// </summary>
 public class WeaponResourceSystem : MonoBehaviour
 {
@@ -26,12 +26,12 @@ public class WeaponResourceSystem : MonoBehaviour
     /// <summary>
     /// Rounds now in the current weapon's magazine.
     /// </summary>
-    public int MagazineSize { get; private set; }
+    public int MagazineAmmo { get; private set; }
 
     /// <summary>
     /// Rounds the current weapon has left in reserve.
     /// </summary>
-    public int MaxAmmoReserve { get; private set; }
+    public int ReserveAmmo { get; private set; }
 
     public bool AutoReload { get; private set; }
 
@@ -52,7 +52,7 @@ public class WeaponResourceSystem : MonoBehaviour
 
     public void SaveCurrentWeaponState(int weaponIndex)
     {
-        weaponStates[weaponIndex] = new AmmoState { magazine = MagazineSize, reserve = MaxAmmoReserve };
+        weaponStates[weaponIndex] = new AmmoState { magazine = MagazineAmmo, reserve = ReserveAmmo };
     }
 
     /// <summary>
@@ -65,13 +65,13 @@ public class WeaponResourceSystem : MonoBehaviour
         AutoReload = weaponData.autoReload;
 
         AmmoState state = weaponStates[weaponIndex];
-        MagazineSize = state.magazine;
-        MaxAmmoReserve = state.reserve;
+        MagazineAmmo = state.magazine;
+        ReserveAmmo = state.reserve;
     }
 
     public bool CanFireProjectile()
     {
-        return infiniteAmmo || MagazineSize > 0;
+        return infiniteAmmo || MagazineAmmo > 0;
     }
 
     /// <summary>
@@ -81,12 +81,12 @@ public class WeaponResourceSystem : MonoBehaviour
     {
         if (infiniteAmmo) return;
 
-        MagazineSize--;
+        MagazineAmmo--;
     }
 
     public bool CanReload()
     {
-        return !infiniteAmmo && MagazineSize < magazineCapacity && MaxAmmoReserve > 0;
+        return !infiniteAmmo && MagazineAmmo < magazineCapacity && ReserveAmmo > 0;
     }
 
     /// <summary>
@@ -105,11 +105,11 @@ public class WeaponResourceSystem : MonoBehaviour
     {
         yield return new WaitForSeconds(reloadTime);
 
-        int moved = Mathf.Min(magazineCapacity - MagazineSize, MaxAmmoReserve);
-        MagazineSize += moved;
-        MaxAmmoReserve -= moved;
+        int moved = Mathf.Min(magazineCapacity - MagazineAmmo, ReserveAmmo);
+        MagazineAmmo += moved;
+        ReserveAmmo -= moved;
         weaponManagement.isReloading = false;
-        Debug.Log($"Reloaded {moved} rounds: {MagazineSize} in the magazine, {MaxAmmoReserve} in reserve.");
+        Debug.Log($"Reloaded {moved} rounds: {MagazineAmmo} in the magazine, {ReserveAmmo} in reserve.");
 
         onComplete?.Invoke();
     }

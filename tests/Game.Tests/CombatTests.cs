@@ -211,7 +211,7 @@ public class CombatTests : GameTest
         Assert.Equal("22", Text("Magazine"));
         Engine.Run(0.3f);
         Assert.Equal("30", Text("Magazine"));
-        Assert.Equal(82, ammo.MaxAmmoReserve);
+        Assert.Equal(82, ammo.ReserveAmmo);
 
         Do("hold Mouse0");
         Assert.True(Engine.RunUntil(() => player.GetComponent<WeaponManagement>().isReloading, 5f));
@@ -219,7 +219,7 @@ public class CombatTests : GameTest
         Assert.Equal("0", Text("Magazine"));
         Engine.Run(2.1f);
         Assert.Equal("30", Text("Magazine"));
-        Assert.Equal(52, ammo.MaxAmmoReserve);
+        Assert.Equal(52, ammo.ReserveAmmo);
         Assert.False(Active("ReserveIcon3"));
         AssertNoExceptions();
     }

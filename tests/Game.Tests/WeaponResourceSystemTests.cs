@@ -59,11 +59,11 @@ public class WeaponResourceSystemTests : GameTest
         resources.StartReload(weapon, rifle.reloadTime, () => done = true);
         Engine.Run(0.8f);
         Assert.True(management.isReloading);
-        Assert.Equal(4, resources.MagazineSize);
+        Assert.Equal(4, resources.MagazineAmmo);
 
         Assert.True(Engine.RunUntil(() => done, 0.5f));
         Assert.False(management.isReloading);
-        Assert.Equal(8, resources.MagazineSize);
-        Assert.Equal(0, resources.MaxAmmoReserve);
+        Assert.Equal(8, resources.MagazineAmmo);
+        Assert.Equal(0, resources.ReserveAmmo);
     }
 }
