@@ -39,11 +39,11 @@ public class Weapon : MonoBehaviour, IWeapon
     [Header("Shooting Setup")]
     public Transform firePoint;
 
-    private string WeaponName;
-    public string weaponN
+    private string weaponName;
+    public string WeaponName
     {
-        get { return WeaponName; }
-        private set { WeaponName = value; }
+        get { return weaponName; }
+        private set { weaponName = value; }
     }
     private float fireRate;
 
@@ -103,7 +103,7 @@ public class Weapon : MonoBehaviour, IWeapon
     private void OnEnable()
     {
         fireRate = weaponData.fireRate;
-        WeaponName = weaponData.weaponName;
+        weaponName = weaponData.weaponName;
     }
 
     /// <summary>
